@@ -1,0 +1,17 @@
+using QuaraNo.Orm.MetaData;
+
+namespace QuaraNo.Orm.Entities;
+
+public static class EntityExtensions
+{
+    /// <summary>
+    /// Requires a public parameterless constructor on T because Activator creates it.
+    /// </summary>
+    public static T AsEntity<T>(this Dictionary<iMetaDataField,object?> values)
+        where T: iEntity
+    {
+        T tmp = Activator.CreateInstance<T>();
+        tmp.SetValues(values);
+        return tmp;
+    }
+}
