@@ -146,6 +146,8 @@ namespace QuaraNo.Orm
 			condition.Where = Where;
 			condition.ConditionType = this.ConditionType;
 			condition.MetaDataField = this.MetaDataField;
+			condition.FieldFormat = FieldFormat;
+			condition.ValueFormat = ValueFormat;
 			if (_Value != null && (_Value is iConditionActiveValue))
 			{
 				condition.Value = ((iConditionActiveValue)_Value).Clone();

@@ -73,5 +73,10 @@ namespace QuaraNo.Orm
         }
         public bool IsEnum { get; }
         public virtual Func<object>? GetDefault { get;  }
+
+        public bool Equal(iMetaDataField imdf)
+        {
+            return false;
+        }
     }
 }

@@ -81,7 +81,7 @@ namespace QuaraNo.Orm
 
             // An enum type forces IsEnum to true even when the caller passed false, and records
             // each member name in declaration order.
-            if (fieldTypeAfterNullable.IsEnum())
+            if (fieldTypeAfterNullable.IsEnum)
             {
                 _isEnum = true;
                 foreach (object o in Enum.GetValues(fieldTypeAfterNullable))
@@ -107,7 +107,7 @@ namespace QuaraNo.Orm
 
             var fieldTypeAfterNullable = fieldType.NormalizeFieldType();
 
-            if (fieldTypeAfterNullable.IsEnum())
+            if (fieldTypeAfterNullable.IsEnum)
             {
                 _isEnum = true;
                 foreach (object o in Enum.GetValues(fieldTypeAfterNullable))
@@ -334,7 +334,7 @@ namespace QuaraNo.Orm
             // nullable auflösen, falls vorhanden
             var ft1 = FieldType.NormalizeFieldType();
             var ft2 = imdf.FieldType.NormalizeFieldType();
-            var fieldTypeIsEnum = ft1.IsEnum() || ft2.IsEnum() || IsEnum || imdf.IsEnum;
+            var fieldTypeIsEnum = ft1.IsEnum || ft2.IsEnum || IsEnum || imdf.IsEnum;
 
             // Feldtypen sind unterschiedlich
             if (!fieldTypeIsEnum && ft1 != ft2)

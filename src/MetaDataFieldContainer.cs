@@ -37,5 +37,8 @@ namespace QuaraNo.Orm
         }
 
         public virtual Func<object>? GetDefault { get; set; } 
+
+        public abstract iMetaDataField Copy();
+        public abstract iMetaDataField Copy(string NewName);
     }
 }

@@ -282,6 +282,22 @@ public abstract partial class ProviderBase
     public virtual string? DatabaseName { get; private set; }
 
     public virtual string? ConnectionString {  get; private set; }
+
+    protected void SetConnection(string connectionString, string? databaseName)
+    {
+        this.ConnectionString = connectionString;
+        this.DatabaseName = databaseName;
+    }
+
+    /// <summary>
+    /// Writes the values as a new row; the provider reports the outcome in result.
+    /// </summary>
+    protected abstract void SqlInsert(System.Data.IDbConnection connection, QueryCommandTimeout commandTimeout, iMetaDataTable metaData, FieldValueCollection values, ProviderResult result);
+
+    /// <summary>
+    /// Writes the changed values to the row of the primary key; the outcome goes in result.
+    /// </summary>
+    protected abstract void SqlUpdate(System.Data.IDbConnection connection, QueryCommandTimeout commandTimeout, iMetaDataTable metaData, FieldValueCollection values, ProviderResult result);
     #region constructors
 
     /// <summary>

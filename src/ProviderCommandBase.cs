@@ -34,7 +34,7 @@ public abstract class ProviderCommandBase
 
         if(conditions is ConditionCollection cc)
         {
-            foreach(var cexpr in cc)
+            foreach(ICondition cexpr in cc)
             {
                 RecursiveRewriteToAlaias(cexpr, alias);
             }

@@ -19,7 +19,7 @@ public class ProviderRecordHandler
         this._DataReaderHandler = DataReaderHandler;
         this._Fields = Fields;
         
-        foreach(var mdf in this._Fields)
+        foreach(iMetaDataField mdf in this._Fields)
         {
             // One FieldValue is created per field, in field order, so the positional indexer
             // matches the field order.
@@ -32,7 +32,7 @@ public class ProviderRecordHandler
         this._DataReaderHandler = DataReaderHandler;
         this._Fields = new MetaDataFieldCollection(fields);
 
-        foreach(var mdf in this._Fields)
+        foreach(iMetaDataField mdf in this._Fields)
         {
             this._values.Add(new FieldValue(mdf)
             );
@@ -80,7 +80,7 @@ public class ProviderRecordHandler
                 // The counter is incremented before the values are read, so it is 1 for the first
                 // record.
                 ++this._RecordCurrent;
-                foreach(var mdf in this._Fields)
+                foreach(iMetaDataField mdf in this._Fields)
                 {
                     var fv = this[mdf];
                     this._DataReaderHandler.SetValue(datareader, fv);

@@ -11,6 +11,12 @@ public abstract class RecordBase
 
     protected iMetaDataTable MetaData => this._MetaData;
 
+    protected RecordBase(iMetaDataTable metaData)
+    {
+        this._MetaData = metaData;
+        this.Clear();
+    }
+
     /// <summary>
     /// Replaces the values with a fresh collection from the metadata, so every earlier value and
     /// dirty flag is discarded.

@@ -4,11 +4,6 @@ using System.Runtime.ExceptionServices;
 
 namespace QuaraNo.Orm
 {
-    public interface ISqlExpressionValue
-    {
-
-    }
-
     /// <summary>
     /// Values holds the raw arguments of one expression step; it is null for steps with no
     /// arguments, such as Now.
@@ -101,5 +96,25 @@ namespace QuaraNo.Orm
         public bool     IsIComparable { get; }
 
         public virtual Func<object>? GetDefault { get;  }
+
+        /// <summary>
+        /// An expression has no name of its own, so both copies only take over the steps.
+        /// </summary>
+        public iMetaDataField Copy()
+        {
+            var copy = new SqlExpression();
+            copy.Items.AddRange(Items);
+            return copy;
+        }
+
+        public iMetaDataField Copy(string NewName)
+        {
+            return Copy();
+        }
+
+        public bool Equal(iMetaDataField imdf)
+        {
+            return false;
+        }
     }
 }

@@ -125,7 +125,7 @@ public abstract class EntityFieldsBase<T> : EntityFieldsBaseBase<T>, iEntityFiel
             // from the property.
             EntityField attribField = keyVal.Value.GetValue(null) as EntityField;
 
-            if (attribField == null) {
+            if (attribField is null) {
                throw new FieldDoesNotExistException();
             }
 

@@ -1,15 +1,6 @@
 using Microsoft.Extensions.Logging;
 using System.Data;
 using QuaraNo.Common;
-using QuaraNo.Orm.Entities.Eq;
-using ConditionCollection = QuaraNo.Orm.Entities.Eq.ConditionCollection;
-using QuaraNo.Orm.Entities.Providers;
-using QuaraNo.Orm.Entities.Collections;
-using QuaraNo.Orm.Entities.Fields;
-using QuaraNo.Orm.Entities.IO;
-using QuaraNo.Orm.Entities.Schema;
-using QuaraNo.Orm.Entities.Sql;
-using QuaraNo.Orm.Entities.Types;
 using QuaraNo.Common.Pool;
 
 namespace QuaraNo.Orm.Entities;

@@ -1,7 +1,3 @@
-using QuaraNo.Orm.Entities.Eq;
-using QuaraNo.Orm.Entities.IO;
-using QuaraNo.Orm.Entities.Types;
-
 namespace QuaraNo.Orm.Entities;
 
 public static class EntityHelperSyncExtensions

@@ -16,7 +16,7 @@ namespace QuaraNo.Orm.Entities
     /// a data record. Single properties live in _mapping, nested paths in _mappingList, and
     /// computed values in _mappingFunc.
     /// </summary>
-    public abstract class EntityProjectorMappingBase<T>
+    public abstract class EntityProjectorMappingBase<T> : EntityProjectorMapper
         where T : new()
     {
         public virtual void Clear()

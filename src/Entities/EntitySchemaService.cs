@@ -1,7 +1,6 @@
 using System.Collections.Concurrent;
 using System.Data;
 using System.Reflection;
-using QuaraNo.Orm.Attributes;
 using QuaraNo.Orm.MetaData;
 
 namespace QuaraNo.Orm.Entities;
@@ -362,7 +361,7 @@ public class EntitySchemaService
         iDBProviderIndexes? iprovider = dbProvider.IndexProvider;
         if(iprovider != null)
         {
-            List<iMetaDataIndex> lst = [.. iprovider.GetIndexes(connection, sourceTable)];
+            List<iMetaDataIndex> lst = iprovider.GetIndexes(connection, sourceTable).ToList();
 
             if(((MetaDataTable)sourceTable).SyncIndexes(dbProvider, connection, lst))
                 mods++;

@@ -129,8 +129,11 @@ public static class IEntityExtensions
 
             sb.Append(chr);
 
-            if(max > 0 && sb.Length == max)
+            if(max > 0 && sb.Length >= max)
+            {
+                sb.Length = max;
                 break;
+            }
         }
         return sb.ToString();
     }

@@ -57,7 +57,7 @@ public static class EntityFieldExtension
     {
         string strType;
         iMetaDataField imdf = entityField.Field;
-        if (imdf.FieldType.IsEnum())
+        if (imdf.FieldType.IsEnum)
         {
             strType = imdf.FieldType.ToString() + (imdf.NotNull ? "" : "?");
         }
@@ -108,6 +108,12 @@ public static class EntityFieldExtension
         return strType;
     }
 
+    public static string NormalizeFieldType(this EntityField entityField)
+    => Templating.NormalizeFieldType(entityField);
+
+    public static string NormalizeFieldType(this iMetaDataField field)
+    => Templating.NormalizeFieldType(field);
+
     public static string EntityAttributeString(this EntityField entityField)
     => EntityAttributeString(entityField, null, null);
 
@@ -127,7 +133,7 @@ public static class EntityFieldExtension
         if(imdf == entityField.Field.Parent.PrimaryKey)
             sb.Append(", PrimaryKey=true");
 
-        if(imdf.FieldType.IsEnum())
+        if(imdf.FieldType.IsEnum)
         {
             sb.AppendFormat(", FieldType=typeof({0})", !string.IsNullOrEmpty(forceType)?forceType : imdf.NormalizeFieldType());
         }

@@ -79,7 +79,7 @@ namespace QuaraNo.Orm.Entities.Templating
 
             // Enums are checked before the TypeCode switch, because an enum reports its underlying
             // integer TypeCode and would otherwise come out as "int".
-            if (ot.IsEnum())
+            if (ot.IsEnum)
             {
                 return ot.Name + (null_allowed ? "?" : string.Empty);
             }

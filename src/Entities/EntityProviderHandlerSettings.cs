@@ -1,0 +1,10 @@
+namespace QuaraNo.Orm.Entities
+{
+    /// <summary>
+    /// Settings an entity provider handler is made from.
+    /// </summary>
+    public class EntityProviderHandlerSettings
+    {
+        public ProviderSettings? ProviderSettings { get; set; }
+    }
+}
