@@ -319,7 +319,7 @@ namespace QuaraNo.Orm.MySql
 		public List<T> RecursiveList<T>(IDbConnection connection, iMetaDataField selectedField, iMetaDataField keyField, iMetaDataField parentField, iMetaDataField childField, object keyValue, ICondition additionalCondition)
 		{
 			var result = new List<T>();
-			var seen = new HashSet<object> { keyValue };
+			var seen = new HashSet<object>();
 			var current = new List<object> { keyValue };
 			var field = keyField;
 			while (current.Count > 0)
