@@ -298,6 +298,7 @@ public abstract partial class ProviderBase
     /// Writes the changed values to the row of the primary key; the outcome goes in result.
     /// </summary>
     protected abstract void SqlUpdate(System.Data.IDbConnection connection, QueryCommandTimeout commandTimeout, iMetaDataTable metaData, FieldValueCollection values, ProviderResult result);
+
     #region constructors
 
     /// <summary>

@@ -138,7 +138,7 @@ public class FetchTests
         Assert.Equal(4, Names(new Condition(CustomerFields.Created.Field, ConditionType.Smaller, new ConditionActiveValue(eActiveValueType.DateTomorrow))).Count);
         Assert.Equal(new[] { "Ann", "Cid", "Dan" }, Names(new Condition(CustomerFields.Score.Field, ConditionType.GreaterOrEqual, new ConditionValueFieldReference(CustomerFields.Score.Field))));
 
-        var formatted = new Query(CustomerFields.Table).AddCondition(new Condition(CustomerFields.City.Field, ConditionType.Equal, "BONN") { FieldFormat = "UPPER({0})" });
+        var formatted = new Query(CustomerFields.Table).AddCondition(new Condition(CustomerFields.City.Field, ConditionType.Equal, "nnoB") { FieldFormat = "REVERSE({0})" });
         Assert.Equal(new[] { "Ann", "Bob" }, Shop.Names(helper.FetchCollection<Customer>(formatted)));
 
         var match = new ConditionMatch(WhereCondition.And, OrderFields.Table.Indexes["ix_order_note"], "red") { ModeDescription = "IN BOOLEAN MODE" };
