@@ -270,7 +270,7 @@ public class EntityHelper : IDisposable, PoolContainerObject<EntityHelper>
         var entity = new T();
         var query = new Query();
         query.Table = entity.MetaDataTable;
-        SchemaService.ValidateSchema(Provider, Connection, query.Table);
+        ValidateSchema(query.Table);
         return Provider.GetCount(Connection, CommandTimeout, query);
     }
     public virtual int Count<T>(ICondition condition) where T : iEntity, new()
@@ -306,10 +306,10 @@ public class EntityHelper : IDisposable, PoolContainerObject<EntityHelper>
     {
         var entity = new T();
         // The table comes from the field's parent, not from T; an empty result gives null, since
-        // FirstOrDefault of an empty int? sequence is null.
+        // SUM over no rows is NULL.
         var query = new Query().SetTable(entityField.Field.Parent).AddCondition(condition);
         ValidateSchema(query);
-        return Provider.FetchListSingleField<int>(Connection, CommandTimeout, entityField.Aggregation(FieldAggregation.Sum), query).FirstOrDefault();
+        return Provider.FetchListSingleField<int?>(Connection, CommandTimeout, entityField.Aggregation(FieldAggregation.Sum), query).FirstOrDefault();
     }
 
     #endregion
@@ -590,7 +590,7 @@ public class EntityHelper : IDisposable, PoolContainerObject<EntityHelper>
 
     public virtual DateTime? TableLastModified(iMetaDataTable imdt)
     {
-        SchemaService.ValidateSchema(Provider, Connection, imdt);
+        ValidateSchema(imdt);
         return Provider.TableModifiedDateTime(Connection, imdt);
     }
 
@@ -747,7 +747,7 @@ public class EntityHelper : IDisposable, PoolContainerObject<EntityHelper>
     public virtual List<T> FetchProjection<T>(EntityProjectorMapping<T> mapping, Query query) where T : new()
     {
         var q = Query.Create(query.Parameters); // copy query!
-        if (q.Fields.Count == 0)
+        if (!q.Fields.ToList().Any(q.Fields.Contains))
             q.Fields.Add(mapping.Fields());
         ValidateSchema(q);
         return Provider.FetchProjection(Connection, CommandTimeout, mapping, q);

@@ -5,6 +5,5 @@ namespace QuaraNo.Orm.Entities
     /// </summary>
     public class EntityProviderHandlerSettings
     {
-        public ProviderSettings? ProviderSettings { get; set; }
     }
 }

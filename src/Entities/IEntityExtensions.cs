@@ -124,16 +124,13 @@ public static class IEntityExtensions
             if(whiteSpace && sb.Length > 0)
             {
                 sb.Append(' ');
-                whiteSpace = false;
             }
+            whiteSpace = false;
 
             sb.Append(chr);
 
             if(max > 0 && sb.Length >= max)
-            {
-                sb.Length = max;
-                break;
-            }
+                return sb.ToString(0, max);
         }
         return sb.ToString();
     }
@@ -174,7 +171,7 @@ public static class IEntityExtensions
 
             // With MaxLength zero or less this breaks on the first non-space character, so the
             // result is empty.
-            if((sb.Length + (1 + (space ? 1 : 0))) > maxLen)
+            if((sb.Length + (1 + (space && sb.Length > 0 ? 1 : 0))) > maxLen)
                 break;
             
             if(space && sb.Length > 0)

@@ -226,10 +226,11 @@ namespace QuaraNo.Orm.MySql
 
 		/// <summary>
 		/// The database field holds what the source field describes; a longer text column counts as
-		/// equal, a shorter one does not.
+		/// equal, a shorter one does not. A column that is written just as the source field would be
+		/// is equal too (a key is NOT NULL, char is text, only a key counts up, long text is LONGTEXT).
 		/// </summary>
 		public bool CompareFields(iMetaDataField sourceField, iMetaDataField databaseField)
-			=> databaseField.Equal(sourceField);
+			=> databaseField.Equal(sourceField) || ColumnDefinition(databaseField) == ColumnDefinition(sourceField);
 
 		/// <summary>
 		/// True when the column's type is wider than the requested one, so the difference is kept;

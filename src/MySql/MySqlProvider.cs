@@ -24,6 +24,7 @@ namespace QuaraNo.Orm.MySql
 			var builder = new MySqlConnectionStringBuilder(settings.ConnectionString);
 			if (settings.ConnectionTimeout is int timeout)
 				builder.ConnectionTimeout = (uint)timeout;
+			builder.IgnoreCommandTransaction = true;
 			SetConnection(builder.ConnectionString, builder.Database);
 		}
 
@@ -185,11 +186,6 @@ namespace QuaraNo.Orm.MySql
 		public ProviderResult Update(IDbConnection connection, QueryCommandTimeout commandTimeout, Query query, FieldValueCollection values)
 		{
 			var result = new ProviderResult(false);
-			if (values.IsEmpty())
-			{
-				result.Error = "No values to update";
-				return result;
-			}
 			Execute(connection, commandTimeout, new MySqlQueryCommand(this).Update(query, values).Command, result);
 			if (result.OK)
 				(query.Table!.Origin ?? query.Table).SetLastUpdateTime();

@@ -98,7 +98,7 @@ public class FetchTests
 
         Assert.Equal(42, helper.Sum<Order>(OrderFields.Amount, null));
         Assert.Equal(30, helper.Sum<Order>(OrderFields.Amount, OrderFields.CustomerId == _shop.Ann.Id));
-        Assert.Equal(0, helper.Sum<Order>(OrderFields.Amount, OrderFields.CustomerId == _shop.Bob.Id));
+        Assert.Null(helper.Sum<Order>(OrderFields.Amount, OrderFields.CustomerId == _shop.Bob.Id));
     }
 
     [Fact]

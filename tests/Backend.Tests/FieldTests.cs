@@ -54,9 +54,10 @@ public class FieldTests
         var query = new Query(CustomerFields.Table).AddCondition(CustomerFields.City == "Bonn");
         query.AddField(new List<iMetaDataField> { CustomerFields.Name.Field, CustomerFields.Score.Field, CustomerFields.Status.Field });
         query.OrderBy.Add(CustomerFields.Name.Field, OrderByDirection.Asc);
-        using var connection = _db.Provider.DbConnection;
+        using var helper = EntityHelper.Create();
+        helper.Transaction();
         var command = _db.Provider.CreateSelectCommand(query);
-        command.Connection = connection;
+        command.Connection = helper.Connection;
         var handler = new ProviderRecordHandler(query.Fields, _db.Provider);
         var rows = new List<string>();
 

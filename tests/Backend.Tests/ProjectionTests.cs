@@ -64,6 +64,12 @@ public class ProjectionTests
         Assert.Equal(new int?[] { 5, null }, bonn.Select(s => s.Score));
         Assert.Equal(new[] { "Dan", "Ann", "Cid" }, helper.FetchProjection(mapping, new OrderByCollection().Add(CustomerFields.Score.Field, OrderByDirection.Asc)).Skip(1).Select(s => s.Name));
         Assert.Throws<Exception>(() => helper.FetchProjection(mapping, (ICondition)null));
+
+        var scored = new EntityProjectorMapping<CustomerSummary>()
+            .Add(m => m.Name, CustomerFields.Name)
+            .Add(m => m.Score, new SqlExpression().IfNull(CustomerFields.Score.Field, 0).Add(100));
+        var query = new Query(CustomerFields.Table).AddCondition(CustomerFields.City == "Bonn");
+        Assert.Equal(new int?[] { 105, 100 }, helper.FetchProjection(scored, query).OrderBy(s => s.Name).Select(s => s.Score));
     }
 
     [Fact]

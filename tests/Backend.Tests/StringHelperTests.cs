@@ -26,6 +26,7 @@ public class StringHelperTests
         Assert.Equal("ab c", "ab  cd".Slim(new EntityField(new QuaraNo.Orm.MetaDataField("x", typeof(string), 4)), false));
         Assert.Null("   ".Slim(CustomerFields.Name, true));
         Assert.Equal("", "".Slim(CustomerFields.Name, false));
+        Assert.Equal("y", " y".Slim(new EntityField(new QuaraNo.Orm.MetaDataField("x", typeof(string), 1)), true));
     }
 
     [Fact]
@@ -33,6 +34,7 @@ public class StringHelperTests
     {
         Assert.Equal("a ", "a\t\tb ".MaxAndNormalize(new EntityField(new QuaraNo.Orm.MetaDataField("x", typeof(string), 2))));
         Assert.Equal("a b", "a\u0001 \n b".MaxAndNormalize(CustomerFields.Name));
+        Assert.Equal("hello world", "  hello   world  ".MaxAndNormalize(CustomerFields.Name));
     }
 
     [Fact]

@@ -29,6 +29,7 @@ public class TemplatingTests
         Assert.Equal("double", Templating.NormalizeFieldType(typeof(float), false));
         Assert.Throws<NotImplementedException>(() => Templating.NormalizeFieldType(typeof(Guid), false));
         Assert.Equal("DateTime?", CustomerFields.Created.EntityFieldTypeString());
+        Assert.Equal("UInt16?", new QuaraNo.Orm.Entities.EntityField(new QuaraNo.Orm.MetaDataField("n", typeof(ushort))).EntityFieldTypeString());
     }
 
     [Fact]

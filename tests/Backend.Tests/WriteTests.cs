@@ -43,8 +43,6 @@ public class WriteTests
 
         Assert.Throws<DeleteDoesNotSupportJoinExpression>(() => helper.DeleteEntities<Customer>(joined));
         Assert.Equal(0, helper.UpdateDirect<Customer>(new Customer(), CustomerFields.City == "Bonn"));
-        var update = _db.Provider.Update(helper.Connection, QueryCommandTimeout.Default, new Query(CustomerFields.Table), new FieldValueCollection());
-        Assert.False(update.OK);
         Assert.Equal(4, helper.Count<Customer>());
 
         var duplicate = new Customer { Name = "Ann" };

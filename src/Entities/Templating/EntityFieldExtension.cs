@@ -85,7 +85,7 @@ public static class EntityFieldExtension
                     strType = !imdf.NotNull ? "uint?" : "uint";
                     break;
                 case TypeCode.UInt16:
-                    strType = !imdf.NotNull ? "Uint16?" : "UInt16";
+                    strType = !imdf.NotNull ? "UInt16?" : "UInt16";
                     break;
                 case TypeCode.UInt64:
                     strType = !imdf.NotNull ? "UInt64?" : "UInt64";
