@@ -47,7 +47,7 @@ namespace QuaraNo.Orm
 		}
 
 		/// <summary>
-		/// Copies Field, type and value but not Where, so the clone gets the default link.
+		/// Copies Field, type, value and the Where link.
 		/// </summary>
 		public ICondition Clone()
 		{
@@ -55,7 +55,8 @@ namespace QuaraNo.Orm
 			{
 				Field = Field,
 				ConditionType = this.ConditionType,
-				Value = Value
+				Value = Value,
+				Where = Where
 			};
 		}
 

@@ -145,7 +145,8 @@ namespace QuaraNo.Orm
         }
         /// <summary>
         /// The getter builds a new Hashtable keyed by metadata field. The setter expects FieldValue
-        /// entries, clears existing values first, then adds a new FieldValue for each key.
+        /// entries, clears existing values first, then sets each key's value, adding the field
+        /// when it is missing.
         /// </summary>
         public virtual Hashtable SetValues
         {
@@ -161,7 +162,7 @@ namespace QuaraNo.Orm
                 Clear();
                 foreach (iMetaDataField field in value.Keys)
                 {
-                   _CreateFieldValueObject(field).Value = (FieldValue)value[field];
+                   SetFieldWithValue(field, ((FieldValue)value[field]).Value);
                 }
             }
         }

@@ -141,8 +141,8 @@ namespace QuaraNo.Orm
         }
 
         /// <summary>
-        /// The new field starts with an empty enum list, so the enum names are copied over
-        /// explicitly after IsEnum is set.
+        /// A field of a CLR enum type fills its enum list itself; any other new field starts with an
+        /// empty one, so the enum names are copied over explicitly after IsEnum is set.
         /// </summary>
         public virtual iMetaDataField Copy(string NewName)
         {
@@ -156,7 +156,7 @@ namespace QuaraNo.Orm
                 Parent = Parent
             };
 
-            if (newfield.IsEnum)
+            if (newfield.IsEnum && newfield.EnumContainer.Count == 0)
             {
                 newfield.EnumContainer.AddRange(EnumContainer.ToArray());
             }

@@ -85,7 +85,7 @@ namespace QuaraNo.Orm
             return false;
         }
 
-        public virtual Func<object> GetDefault { get; }
+        public virtual Func<object> GetDefault => _resource.GetDefault;
     }
 
     /// <summary>
@@ -183,9 +183,7 @@ namespace QuaraNo.Orm
                 }
 
                 if (_list.Count == 0) throw new NoFieldsDefinedInCollectionException();
-                // An index equal to Count passes this check, and List then throws
-                // ArgumentOutOfRangeException instead.
-                if (index > _list.Count) throw new IndexOutOfRangeException();
+                if (index < 0 || index >= _list.Count) throw new IndexOutOfRangeException();
                 return _list[index];
             }
         }

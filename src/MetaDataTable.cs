@@ -69,14 +69,17 @@ public class MetaDataTable : iMetaDataTable, IEnumerable<iMetaDataField>, IEnume
     {
         var ticks = value.Ticks;
 
-        // The check and the exchange are two separate atomic steps. Two callers racing can both
-        // pass the check, and the smaller of their values may be the one stored last.
-        if(ticks > Interlocked.Read(in this._LastSaved))
+        // The exchange only succeeds while the stored value is still the one checked, so a racing
+        // caller with an older value checks again and cannot move the time backward.
+        long current;
+        while(ticks > (current = Interlocked.Read(in this._LastSaved)))
         {
-            Interlocked.Exchange(ref this._LastSaved, ticks); //we want the latest
-            // The counter increments once per accepted newer time, so it counts forward moves
-            // rather than calls.
-            return Interlocked.Increment(ref this._updateCounter);
+            if(Interlocked.CompareExchange(ref this._LastSaved, ticks, current) == current) //we want the latest
+            {
+                // The counter increments once per accepted newer time, so it counts forward moves
+                // rather than calls.
+                return Interlocked.Increment(ref this._updateCounter);
+            }
         }
 
         return Interlocked.Read(in this._updateCounter);
@@ -349,11 +352,9 @@ public class MetaDataTable : iMetaDataTable, IEnumerable<iMetaDataField>, IEnume
             //primary key is created during table creation
             if(index.Type != eMetaDataIndexType.Primary)
             {
-                // This lookup compares names case-sensitively, while the drop pass below ignores
-                // case. An index whose name differs only in case is recreated here but not dropped
-                // there.
+                // Names are compared ignoring case, as in the drop pass below.
                 var existingIndex = (from i in existingIndexes
-                                     where i.Name == index.Name
+                                     where string.Equals(i.Name, index.Name, StringComparison.OrdinalIgnoreCase)
                                      select i).FirstOrDefault();
 
                 if(existingIndex == null)

@@ -245,8 +245,7 @@ public abstract partial class ProviderBase
         foreach(var field in metaData.Where(m => m.Automatically))
         {
             var fv = values[field];
-            // If the field has no value in the collection, fv is null, and the assignment below
-            // would throw NullReferenceException.
+            // The indexer adds a field that has no entry in the collection, so fv is never null.
             if(fv?.Value == null || fv.isNull)
             {
                 if(field.GetDefault != null)

@@ -81,14 +81,14 @@ public class EntityField : iEntityField {
          throw new NullReferenceException();
       }
 
-      if (o == null || o == DBNull.Value) {
-         return new Condition(refField.Field, ConditionType.Null);
-      }
-
-      // A FieldValue is unwrapped before the type checks, so a wrapped list still becomes IN and a
-      // wrapped field still becomes a field comparison.
+      // A FieldValue is unwrapped before the checks, so a wrapped null still becomes IS NULL, a
+      // wrapped list IN and a wrapped field a field comparison.
       if (o is FieldValue) {
          o = ((FieldValue)o).Value;
+      }
+
+      if (o == null || o == DBNull.Value) {
+         return new Condition(refField.Field, ConditionType.Null);
       }
 
       Type objectType = o.GetType();
@@ -123,12 +123,12 @@ public class EntityField : iEntityField {
          throw new NullReferenceException();
       }
 
-      if (o == null || o == DBNull.Value) {
-         return new Condition(refField.Field, ConditionType.NotNull);
-      }
-
       if (o is FieldValue) {
          o = ((FieldValue)o).Value;
+      }
+
+      if (o == null || o == DBNull.Value) {
+         return new Condition(refField.Field, ConditionType.NotNull);
       }
 
       Type objectType = o.GetType();

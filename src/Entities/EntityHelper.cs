@@ -44,6 +44,7 @@ public class EntityHelper : IDisposable, PoolContainerObject<EntityHelper>
     {
         OnDispose = null;
         _connection = null;
+        CommandTimeout = QueryCommandTimeout.Default;
     }
 
     /// <summary>

@@ -6,6 +6,7 @@ namespace QuaraNo.Orm.Entities
     public class EntityMetaDataCollectionProvider : iMetaDataCollectionProvider
     {
         private List<iMetaDataTable> _collection = new List<iMetaDataTable>();
+        private readonly object _lock = new object();
         public IEnumerator GetEnumerator()
         {
             return _collection.GetEnumerator();
@@ -20,7 +21,7 @@ namespace QuaraNo.Orm.Entities
         /// </summary>
         public iMetaDataCollectionProvider Add(iMetaDataTable imdt)
         {
-            lock (_collection)
+            lock (_lock)
             {
                 var _nc = new List<iMetaDataTable>(_collection);
                 // Names are matched case-insensitively, and a table with the same name replaces

@@ -370,6 +370,7 @@ public class EntityProjector<T> : EntityProjectorMappingBase<T>, EntityProjectio
             {
                 case TypeCode.Empty: throw new Exception("Typecode returns empty");
                 case TypeCode.Object:
+                    if (propertyType.GenericTypeArguments[0].NormalizeFieldType() == typeof(Guid)) return EntityProjectorProperty.ValueList;
                     return EntityProjectorProperty.ObjectList;
                 default:
                     return EntityProjectorProperty.ValueList;
@@ -383,6 +384,7 @@ public class EntityProjector<T> : EntityProjectorMappingBase<T>, EntityProjectio
                 {
                     case TypeCode.Empty: throw new Exception("Typecode returns empty");
                     case TypeCode.Object:
+                        if (propertyType.GetElementType().NormalizeFieldType() == typeof(Guid)) return EntityProjectorProperty.ValueList;
                         return EntityProjectorProperty.ObjectList;
                     default:
                         return EntityProjectorProperty.ValueList;
@@ -446,9 +448,10 @@ public class EntityProjector<T> : EntityProjectorMappingBase<T>, EntityProjectio
                 List<PropertyInfo> childParentProperties = new List<PropertyInfo>().AddNotNull(parentProperties);
                 childParentProperties.Add(property);
 
-                // The element type is taken from the attribute or else from the first generic
-                // argument; a non-generic list without the attribute has no element type here.
-                Type enumType = propertyInfoAttribute.EnumerableType ?? property.PropertyType.GetGenericArguments().First();
+                // The element type is taken from the attribute, else from an array's element type
+                // or the first generic argument; a non-generic list without the attribute has no
+                // element type here.
+                Type enumType = propertyInfoAttribute.EnumerableType ?? property.PropertyType.GetElementType() ?? property.PropertyType.GetGenericArguments().First();
 
                 FillFromModel(enumType, childParentProperties);
             }
@@ -782,8 +785,10 @@ public class EntityProjector<T> : EntityProjectorMappingBase<T>, EntityProjectio
                     object lv = GetValueDataRow(relation.FieldReference, values);
                     if (lv == null) continue;
 
-                    bool lvc = false;
-                    object valueList = relation.Property.GetValue(current);
+                    // An array cannot grow, so its items are merged in a list that replaces it.
+                    bool isArray = relation.Property.PropertyType.IsArray;
+                    bool lvc = isArray;
+                    object valueList = isArray ? ArrayAsList(relation.Property.PropertyType, relation.Property.GetValue(current)) : relation.Property.GetValue(current);
 
                     if (valueList == null)
                     {
@@ -795,7 +800,7 @@ public class EntityProjector<T> : EntityProjectorMappingBase<T>, EntityProjectio
                     // not duplicate list entries. Equality uses Equals on the converted value.
                     if (AppendUnique(valueList as IEnumerable, ConvertValue.ConvertTo(vlet, lv)) == true)
                     {
-                        if (lvc == true) relation.Property.SetValue(current, valueList);
+                        if (lvc == true) relation.Property.SetValue(current, isArray ? ListAsArray(relation.Property.PropertyType, (IList)valueList) : valueList);
                         count++;
                     }
 
@@ -803,8 +808,9 @@ public class EntityProjector<T> : EntityProjectorMappingBase<T>, EntityProjectio
 
                 case EntityProjectorProperty.ObjectList:
                     Type leot = GetListValueType(relation);
-                    object current2 = relation.Property.GetValue(current);
-                    bool addToOutput = false;
+                    bool isObjectArray = relation.Property.PropertyType.IsArray;
+                    object current2 = isObjectArray ? ArrayAsList(relation.Property.PropertyType, relation.Property.GetValue(current)) : relation.Property.GetValue(current);
+                    bool addToOutput = isObjectArray;
                     if (current2 == null)
                     {
                         current2 = Activator.CreateInstance(relation.Property.PropertyType);
@@ -834,7 +840,7 @@ public class EntityProjector<T> : EntityProjectorMappingBase<T>, EntityProjectio
                         if (lc == true) Append(current2 as IEnumerable, oj);
                         // A list created for this row is attached to the parent only when its
                         // first item was filled.
-                        if (addToOutput == true) relation.Property.SetValue(current, current2);
+                        if (addToOutput == true) relation.Property.SetValue(current, isObjectArray ? ListAsArray(relation.Property.PropertyType, (IList)current2) : current2);
                         count++;
                     }
 
@@ -846,6 +852,24 @@ public class EntityProjector<T> : EntityProjectorMappingBase<T>, EntityProjectio
         }
 
         return count > 0;
+    }
+
+    /// <summary>
+    /// Copies the items of an array, if there is one, into a new list of its element type.
+    /// </summary>
+    protected virtual IList ArrayAsList(Type arrayType, object array)
+    {
+        IList list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(arrayType.GetElementType()));
+        if (array is IEnumerable items)
+            foreach (object item in items) list.Add(item);
+        return list;
+    }
+
+    protected virtual Array ListAsArray(Type arrayType, IList list)
+    {
+        Array array = Array.CreateInstance(arrayType.GetElementType(), list.Count);
+        list.CopyTo(array, 0);
+        return array;
     }
 
     public virtual bool AppendUnique(IEnumerable source, object value)

@@ -119,15 +119,16 @@ namespace QuaraNo.Orm.Entities
         /// Walks the body from the outer member inwards and pushes each node. Because ToArray on a
         /// stack returns the most recently pushed node first, the result runs from the root: m
         /// =&gt; m.A.B.C gives [A, B, C]. Method-call nodes are passed through via their target
-        /// object but are left out of the result. The walk stops at the parameter or at any node
-        /// that is neither a call nor a member access.
+        /// object, the first argument of an extension method, but are left out of the result. The
+        /// walk stops at the parameter, at a static member or at any node that is neither a call
+        /// nor a member access.
         /// </summary>
         public virtual List<PropertyInfo> GetPropertyList<TProperty>(Expression<Func<T, TProperty>> expression)
         {
           Stack<object> s = new Stack<object>();
 
           Expression e = expression.Body;
-          while (e.NodeType == ExpressionType.Call || e.NodeType == ExpressionType.MemberAccess)
+          while (e != null && (e.NodeType == ExpressionType.Call || e.NodeType == ExpressionType.MemberAccess))
           {
             s.Push(e);
             if (s.Peek() is MemberExpression)
@@ -136,7 +137,7 @@ namespace QuaraNo.Orm.Entities
             }
             else if (s.Peek() is MethodCallExpression)
             {
-              e = (e as MethodCallExpression).Object;
+              e = (e as MethodCallExpression).Object ?? (e as MethodCallExpression).Arguments.FirstOrDefault();
             }
           }
 
@@ -277,11 +278,11 @@ namespace QuaraNo.Orm.Entities
         /// An IList property collects values instead of holding one: each value is converted to the
         /// first generic argument and appended unless the list already contains an equal item. This
         /// is why repeated rows can build up a list without duplicates. The property type itself
-        /// must be generic.
+        /// must be generic; an array, such as byte[], takes the value whole.
         /// </summary>
         protected virtual void SettingsPropertyValue(object model, PropertyInfo propertyInfo, object value)
         {
-            if (IsList(propertyInfo))
+            if (IsList(propertyInfo) && !propertyInfo.PropertyType.IsArray)
             {
                 value = ConvertValue.ConvertTo(propertyInfo.PropertyType.GenericTypeArguments[0], value);
 
@@ -389,16 +390,16 @@ namespace QuaraNo.Orm.Entities
               throw new Exception("Attribute not found on property " + property.Name);
           }
 
-          // Lower Priority values are added first.
           foreach (EntityFieldReferenceAttribute attr in attrs.OrderBy(a => a.Priority))
           {
               if (attr.Field == null)
               {
                   throw new Exception("EntityFieldReferenceAttribute is missing its field on property " + property.Name);
               }
-
-              _mapping.Add(property, attr.Field);
           }
+
+          // Several references map to one list, lower Priority values first.
+          _mapping.Add(property, attrs.Count == 1 ? attrs.First().Field : attrs.EntityFields());
         }
 
         protected virtual void AddProperty(PropertyInfo property, List<iEntityField> fields)
@@ -634,13 +635,13 @@ namespace QuaraNo.Orm.Entities
                 PropertyInfo lastProperty = null;
                 object parent = model;
 
-                // Walks the path from its last element towards index 0, creating each missing
-                // object with its parameterless constructor. The value is then set through the
-                // property at index 0 on the object reached.
-                for (int i = pair.Key.Count - 1; i >= 0; i--)
+                // Walks the path from the root, creating each missing object with its
+                // parameterless constructor. The value is then set through the last property on
+                // the object reached.
+                for (int i = 0; i < pair.Key.Count; i++)
                 {
                     lastProperty = pair.Key[i];
-                    if (i == 0) break;
+                    if (i == pair.Key.Count - 1) break;
                                             
                     var child = lastProperty.GetValue(parent);
                     if(child == null)

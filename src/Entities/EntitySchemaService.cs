@@ -255,7 +255,7 @@ public class EntitySchemaService
     public Query ValidateSchema(iDBProvider provider, IDbConnection connection, Query query) => ValidateSchema(provider, connection, query, null);
     public Query ValidateSchema(iDBProvider provider, IDbConnection connection, Query query, Action? onCreate)
     {
-        ValidateSchema(provider,connection, query.Table);
+        ValidateSchema(provider,connection, query.Table, onCreate);
         foreach(iMetaDataTable imdt in query.ReferencedTables.ToList())
             ValidateSchema(provider, connection, imdt, onCreate);
         return query;

@@ -21,8 +21,8 @@ public static class FetchByDelegateExtensions
     }
     
     /// <summary>
-    /// Like above, but onAddNew can adjust a new model before it is cached; it is not called for
-    /// cached models.
+    /// Like above, but onAddNew can adjust or replace a new model before it is cached; it is not
+    /// called for cached models.
     /// </summary>
     public static T GetOrCreateModel<I,T>(this Dictionary<I,T> itemList, iMetaDataField primaryKey, Dictionary<iMetaDataField,object?> values, EntityProjectorMapper mapping, Func<T,Dictionary<iMetaDataField,object?>,T> onAddNew)
     {
@@ -34,7 +34,7 @@ public static class FetchByDelegateExtensions
             model = (T)mapping.FromDictionary(values);
             
             if(onAddNew != null)
-                onAddNew(model, values);
+                model = onAddNew(model, values);
             
             itemList.Add(primaryKeyValue, model);
         }

@@ -35,9 +35,8 @@ public static class IEntityExtensions
     /// </returns>
     public static bool SetValue<T>(this iEntity entity, EntityField entityField, T value)
     {
-        // Normalization keys on object?, not on T, so the string trim by field length is never
-        // applied here.
-        object? normalizedValue = NormalizeValue<object?>(entityField, value);
+        // Normalization keys on T, so a string is trimmed to the field length.
+        object? normalizedValue = NormalizeValue(entityField, value);
         return !(!entity.SetValue(entityField.Field, normalizedValue) );
     }
 
@@ -52,7 +51,7 @@ public static class IEntityExtensions
     /// </returns>
     public static bool SetValue<T>(this iEntity entity, EntityField entityField, T value, Action<T>? action)
     {
-        object? normalizedValue = NormalizeValue<object?>(entityField, value);
+        object? normalizedValue = NormalizeValue(entityField, value);
         if(!entity.SetValue(entityField.Field,normalizedValue))
             return false;
 
@@ -74,7 +73,7 @@ public static class IEntityExtensions
     public static bool SetValue<T>(this iEntity entity, iEntityField entityField, T value, Dictionary<string,object?> stateOld, Dictionary<string,object?> stateNew)
     {
         object? old = entity[entityField.Field];
-        object? normalizedValue = NormalizeValue<object?>(entityField, value);
+        object? normalizedValue = NormalizeValue(entityField, value);
         // Reference comparison: equal boxed values in different boxes still count as a change.
         if(old == null && normalizedValue == null)
             return false;

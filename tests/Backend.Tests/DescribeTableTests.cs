@@ -21,6 +21,7 @@ public class DescribeTableTests
         Assert.Equal(typeof(int), CustomerFields.Score.FieldType);
         Assert.True(CustomerFields.Status.Field.IsEnum);
         Assert.Equal(new[] { "Active", "Blocked" }, CustomerFields.Status.Field.EnumContainer);
+        Assert.True(new MetaDataAliasTable("c", table)["status"].Equal(CustomerFields.Status.Field));
 
         var unique = table.Indexes["ix_customer_name"];
         Assert.Equal(eMetaDataIndexType.Unique, unique.Type);

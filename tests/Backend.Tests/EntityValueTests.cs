@@ -44,6 +44,18 @@ public class EntityValueTests
     }
 
     [Fact]
+    public void FieldValueCollectionTakesTheValuesOfAHashtable()
+    {
+        var values = Loaded().GetFieldValueCollection();
+
+        var copy = new FieldValueCollection(values.SetValues);
+        copy.SetValues = values.SetValues;
+
+        Assert.Equal(values.Count, copy.Count);
+        Assert.Equal(3, copy[CustomerFields.Score.Field].Value);
+    }
+
+    [Fact]
     public void KeySetByHandLeavesTheEntityNew()
     {
         var customer = new Customer();
@@ -123,5 +135,8 @@ public class EntityValueTests
         Assert.True(customer.SetValue(CustomerFields.Name, "Dan", before, after));
         Assert.Equal("Cid", before["name"]);
         Assert.Equal("Dan", after["name"]);
+
+        customer.SetValue(CustomerFields.Name, new string('x', 60));
+        Assert.Equal(50, customer.Name.Length);
     }
 }

@@ -115,6 +115,8 @@ public class FetchTests
         Assert.Equal(new[] { "Bob" }, Names(CustomerFields.Name % "B%"));
         Assert.Equal(new[] { "Bob" }, Names(CustomerFields.Score == null));
         Assert.Equal(new[] { "Ann", "Cid", "Dan" }, Names(CustomerFields.Score != null));
+        Assert.Equal(new[] { "Bob" }, Names(CustomerFields.Score == new FieldValue(CustomerFields.Score.Field)));
+        Assert.Equal(new[] { "Ann", "Cid", "Dan" }, Names(CustomerFields.Score != new FieldValue(CustomerFields.Score.Field)));
         Assert.Equal(new[] { "Bob" }, Names(CustomerFields.Status == CustomerStatus.Blocked));
         Assert.Equal(new[] { "Ann", "Dan" }, Names(CustomerFields.Name == new List<string> { "Ann", "Dan" }));
         Assert.Equal(new[] { "Bob", "Cid" }, Names(CustomerFields.Name != new[] { "Ann", "Dan" }));
@@ -140,6 +142,8 @@ public class FetchTests
 
         var formatted = new Query(CustomerFields.Table).AddCondition(new Condition(CustomerFields.City.Field, ConditionType.Equal, "nnoB") { FieldFormat = "REVERSE({0})" });
         Assert.Equal(new[] { "Ann", "Bob" }, Shop.Names(helper.FetchCollection<Customer>(formatted)));
+        var either = new Query(CustomerFields.Table).AddCondition(CustomerFields.Name == "Dan" | new ConditionExpression("orm_customer.score * 2", ConditionType.Greater, 15));
+        Assert.Equal(new[] { "Cid", "Dan" }, Shop.Names(helper.FetchCollection<Customer>(either)));
 
         var match = new ConditionMatch(WhereCondition.And, OrderFields.Table.Indexes["ix_order_note"], "red") { ModeDescription = "IN BOOLEAN MODE" };
         Assert.Equal(new[] { 5, 10 }, helper.FetchCollection<Order>(match).Select(o => o.Amount).OrderBy(a => a));

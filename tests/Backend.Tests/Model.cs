@@ -44,6 +44,8 @@ public enum CustomerField
     Id,
     Name,
     City,
+    Score,
+    Token,
 }
 
 public class Customer : EntityBase

@@ -1,3 +1,4 @@
+using System.Data;
 using QuaraNo.Orm;
 using QuaraNo.Orm.Entities;
 using QuaraNo.Orm.Statements;
@@ -5,9 +6,20 @@ using Xunit;
 
 namespace Backend.Tests;
 
+public class CustomerFieldReference : EntityFieldReferenceAttribute
+{
+    private readonly CustomerField _field;
+
+    public CustomerFieldReference(CustomerField field) => _field = field;
+
+    public override iEntityField Field => EntityFieldFactory.GetField(_field);
+}
+
 public class CustomerSummary
 {
     public string Name { get; set; }
+    [CustomerFieldReference(CustomerField.Score, Priority = 1)]
+    [CustomerFieldReference(CustomerField.City, Priority = 2)]
     public string Town { get; set; }
     public int? Score { get; set; }
     public int Orders { get; set; }
@@ -24,6 +36,27 @@ public class CustomerModel
 
     [EntityProjector]
     public List<OrderModel> Orders { get; set; }
+
+    [EntityProjector]
+    public OrderModel[] OrderArray { get; set; }
+
+    [EntityField(typeof(OrderField), (int)OrderField.Amount)]
+    public int[] Amounts { get; set; }
+
+    [EntityField(typeof(CustomerField), (int)CustomerField.Token)]
+    public List<Guid> Tokens { get; set; }
+}
+
+public class CustomerCard
+{
+    public Place Home { get; set; }
+    public List<Place> Places { get; set; }
+    public byte[] Raw { get; set; }
+}
+
+public class Place
+{
+    public string Town { get; set; }
 }
 
 public class OrderModel
@@ -108,6 +141,35 @@ public class ProjectionTests
         Assert.Equal(new[] { 10, 20 }, customers["Ann"].Orders.Select(o => o.Amount));
         Assert.Equal(new[] { 5 }, customers["Cid"].Orders.Select(o => o.Amount));
         Assert.Null(customers["Bob"].Orders);
+        Assert.Equal(new[] { 10, 20 }, customers["Ann"].OrderArray.Select(o => o.Amount));
+        Assert.Equal(new[] { 10, 20 }, customers["Ann"].Amounts);
+        Assert.Equal(new[] { _shop.Bob.Token.Value }, customers["Bob"].Tokens);
+    }
+
+    [Fact]
+    public void PropertyWithSeveralReferencesTakesTheFirstValueByPriority()
+    {
+        using var helper = EntityHelper.Create();
+        var projector = new EntityProjector<CustomerSummary>().Add(typeof(CustomerSummary).GetProperty(nameof(CustomerSummary.Town)));
+
+        Assert.Equal(new[] { "1", "5", "9", "Bonn" }, projector.Merge(helper, new Query(CustomerFields.Table)).Select(s => s.Town).OrderBy(t => t));
+    }
+
+    [Fact]
+    public void MappingFillsNestedPathsAndArraysFromReadersAndDictionaries()
+    {
+        var mapping = new EntityProjectorMapping<CustomerCard>()
+            .Add(m => m.Home.Town, CustomerFields.City)
+            .Add(m => m.Raw, CustomerFields.Name);
+        var table = new DataTable();
+        table.Columns.Add("city");
+        table.Rows.Add("Bonn");
+        using var reader = table.CreateDataReader();
+        reader.Read();
+
+        Assert.Equal("Bonn", mapping.FromDataReader(reader, new Dictionary<string, iMetaDataField> { ["city"] = CustomerFields.City.Field }).Home.Town);
+        Assert.Equal(new byte[] { 1, 2 }, mapping.FromDictionary<CustomerCard>(new Dictionary<iMetaDataField, object> { [CustomerFields.Name.Field] = new byte[] { 1, 2 } }).Raw);
+        Assert.Equal(new[] { "Places", "Town" }, mapping.GetPropertyList(m => m.Places.First().Town).Select(p => p.Name));
     }
 
     [Fact]

@@ -70,6 +70,10 @@ public class SchemaTests
     {
         _db.Sql("DROP TABLE IF EXISTS orm_schema");
 
+        int onCreate = 0;
+        using (var connection = _db.Provider.DbConnection)
+            new EntityProviderHandler(_db.Provider).SchemaService.ValidateSchema(_db.Provider, connection, new Query(SchemaV1Fields.Table), () => onCreate++);
+        Assert.Equal(1, onCreate);
         var created = Validate(SchemaV1Fields.Table);
         Assert.Equal(new[] { "id", "title", "obsolete" }, created.Select(f => f.Name));
 
@@ -94,6 +98,11 @@ public class SchemaTests
         Validate(SchemaV2Fields.Table);
         Assert.DoesNotContain(_db.Log.Messages.Skip(logged), m => m.Contains("index ix_schema"));
         Assert.Contains(_db.Log.Messages.Skip(logged), m => m.EndsWith("Updated=False"));
+
+        _db.Sql("ALTER TABLE orm_schema DROP INDEX ix_schema_title, ADD UNIQUE INDEX IX_SCHEMA_TITLE (title)");
+        logged = _db.Log.Messages.Count;
+        Validate(SchemaV2Fields.Table);
+        Assert.DoesNotContain(_db.Log.Messages.Skip(logged), m => m.Contains("index "));
     }
 
     [Fact]

@@ -75,9 +75,12 @@ public class TransactionTests
         var helper = EntityHelper.Create();
         helper.Transaction();
         helper.Save(new Customer { Name = "Tx Abandoned" });
+        helper.CommandTimeout = QueryCommandTimeout.Long;
 
         helper.Dispose();
 
         Assert.Equal(0, Stored("Tx Abandoned"));
+        using var reused = EntityHelper.Create();
+        Assert.Equal(QueryCommandTimeout.Default, reused.CommandTimeout);
     }
 }

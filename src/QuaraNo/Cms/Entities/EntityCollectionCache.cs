@@ -63,7 +63,8 @@ namespace QuaraNo.Cms.Entities
 
 		/// <summary>
 		/// Both checks run every time, even when the first already asks for an update, so both
-		/// stored markers stay current.
+		/// stored markers stay current; the last-modified check only while ValidateLastModified
+		/// is set.
 		/// </summary>
 		protected override void ValidateHashCache(ref bool needsUpdate, ref DateTime now)
 		{
@@ -75,7 +76,7 @@ namespace QuaraNo.Cms.Entities
 					needsUpdate = true;
 				}
 
-				if (ValidateMetadataLastModified(entityHelper))
+				if (ValidateLastModified && ValidateMetadataLastModified(entityHelper))
 				{
 					needsUpdate = true;
 				}
