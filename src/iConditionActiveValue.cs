@@ -1,10 +1,13 @@
 namespace QuaraNo.Orm
 {
     //-----------------------------------------------------------------------------
+    /// <summary>
+    /// Value types that are worked out when the query runs.
+    /// </summary>
     public enum eActiveValueType
     {
         /// <summary>
-        /// Value types that are worked out when the query runs.
+        /// The current date and time.
         /// </summary>
         DateTimeNow,
         /// <summary>

@@ -26,11 +26,11 @@ namespace QuaraNo.Orm.Entities
         public EntityRelationType? RelationType { get;  }
     }
 
+    /// <summary>
+    /// Kind of link between the local and foreign keys.
+    /// </summary>
     public enum EntityRelationType
     {
-        /// <summary>
-        /// Kind of link between the local and foreign keys.
-        /// </summary>
         Unspecified,
 
         /// <summary>

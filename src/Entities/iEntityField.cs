@@ -4,11 +4,11 @@ namespace QuaraNo.Orm.Entities
 {
     // ------------------------------------------------------------------------
 
+    /// <summary>
+    /// Aggregate or function applied to a field in a select.
+    /// </summary>
     public enum FieldAggregation
     {
-        /// <summary>
-        /// Aggregate or function applied to a field in a select.
-        /// </summary>
         Sum,
         Count,
         GroupConcat,
@@ -19,11 +19,11 @@ namespace QuaraNo.Orm.Entities
         Year
     }
 
+    /// <summary>
+    /// Conversions applied to a field value in a select.
+    /// </summary>
     public enum FieldConversion
     {
-        /// <summary>
-        /// Conversions applied to a field value in a select.
-        /// </summary>
         Date,
         IsNull,
         IsNotNull

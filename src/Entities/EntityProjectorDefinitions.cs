@@ -5,11 +5,11 @@ using QuaraNo.Common;
 namespace QuaraNo.Orm.Entities
 {
     // ------------------------------------------------------------------------
+    /// <summary>
+    /// How a projection property is filled: a single value, an object or a list.
+    /// </summary>
     public enum EntityProjectorProperty
     {
-        /// <summary>
-        /// How a projection property is filled: a single value, an object or a list.
-        /// </summary>
         Value,
         Object,
         ValueList,
