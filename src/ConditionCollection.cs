@@ -131,7 +131,7 @@ namespace QuaraNo.Orm
 
 		/// <remarks>
 		/// Count the complete conditions. We loop through all conditions and
-		/// through sub conditions that are pabbed inside this.
+		/// through sub conditions that are nested inside this.
 		/// </remarks>
 		public virtual int Count
 		{

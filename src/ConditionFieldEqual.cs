@@ -56,13 +56,13 @@ namespace QuaraNo.Orm
 
 		public iMetaDataField? MetaDataFieldEqual => _mdf2;
 
-		// kein Value in dieser Condition zulässig
+		// no value is allowed in this condition
 		public new object? Value => null;
 
-		// kein Value in dieser Condition zulässig
+		// no value is allowed in this condition
 		public new bool ConditionNeedsAdditionalValue() => false;
 
-		// kein Value in dieser Condition zulässig
+		// no value is allowed in this condition
 		public new bool ConditionNeedsAdditionalValue(ConditionType condition) => false;
 
 		/// <summary>

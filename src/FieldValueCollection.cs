@@ -28,7 +28,7 @@ namespace QuaraNo.Orm
 		
 		public FieldValueCollection()
 		{
-            //Lav en blank FieldValueCollection
+            //Create an empty FieldValueCollection
 		}
         public FieldValueCollection(List<iMetaDataField> fields)
         {

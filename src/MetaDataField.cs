@@ -297,7 +297,7 @@ namespace QuaraNo.Orm
         }
 
         /// <summary>
-        /// Setzt den Namen des Feldes
+        /// Sets the name of the field
         /// </summary>
         public void SetName(string name)
         {
@@ -305,7 +305,7 @@ namespace QuaraNo.Orm
         }
 
         /// <summary>
-        /// Setzt die PrimaryKey Eigenschaft für dieses Feld
+        /// Sets the PrimaryKey property of this field
         /// </summary>
         public void SetPrimaryKey(bool val)
         {
@@ -321,34 +321,34 @@ namespace QuaraNo.Orm
             if (Equals(imdf))
                 return true;
 
-            // Namen sind unterschiedlich
+            // Names differ
             if (!string.Equals(Name, imdf.Name, StringComparison.OrdinalIgnoreCase))
                 return false;
 
-            // Statuseigenschaften sind unterschiedlich
+            // Status properties differ
             if (Automatically != imdf.Automatically)
                 return false;
             if (NotNull != imdf.NotNull)
                 return false;
 
-            // nullable auflösen, falls vorhanden
+            // resolve nullable, if present
             var ft1 = FieldType.NormalizeFieldType();
             var ft2 = imdf.FieldType.NormalizeFieldType();
             var fieldTypeIsEnum = ft1.IsEnum || ft2.IsEnum || IsEnum || imdf.IsEnum;
 
-            // Feldtypen sind unterschiedlich
+            // Field types differ
             if (!fieldTypeIsEnum && ft1 != ft2)
                 return false;
 
-            // Felder sind untereinander in ihrer Größe nicht verträglich
+            // Field sizes are not compatible with each other
             if (!fieldTypeIsEnum && ft1 == typeof(string) && Length < imdf.Length)
                 return false;
 
-            // Enumcharecterisierung ist unterschiedlich
+            // Enum characterization differs
             if (IsEnum != imdf.IsEnum)
                 return false;
 
-            // Enumcontainer sind unterschiedlich
+            // Enum containers differ
             if (IsEnum && !EnumListEqual(imdf.EnumContainer))
                 return false;
 

@@ -92,16 +92,14 @@ public class MetaDataTable : iMetaDataTable, IEnumerable<iMetaDataField>, IEnume
 
     #region Constructors
     /// <summary>
-    /// .!bctor();
-    /// <para>default ctor</para>
+    /// Default constructor.
     /// </summary>
     public MetaDataTable()
     {
     }
 
     /// <summary>
-    /// .!bctor(string);
-    /// <para>Create a new metadatble with sourcing information - the tablename</para>
+    /// <para>Create a new metadata table with sourcing information - the tablename</para>
     /// </summary>
     /// <param name="Name"></param>
     public MetaDataTable(string Name)
@@ -110,8 +108,7 @@ public class MetaDataTable : iMetaDataTable, IEnumerable<iMetaDataField>, IEnume
     }
 
     /// <summary>
-    /// .!bctor(string database, string name);
-    /// <para>Create a new metadatble with sourcing information - the tablename</para>
+    /// <para>Create a new metadata table with sourcing information - the tablename</para>
     /// </summary>
     /// <param name="database"></param>
     /// <param name="Name"></param>
@@ -122,8 +119,7 @@ public class MetaDataTable : iMetaDataTable, IEnumerable<iMetaDataField>, IEnume
     }
 
     /// <summary>
-    /// .!bctor(string, bool);
-    /// <para>Create a new metadatable with an optional version denoting a system table</para>
+    /// <para>Create a new metadata table with an optional version denoting a system table</para>
     /// </summary>
     /// <param name="Name"></param>
     /// <param name="systbl"></param>
@@ -134,8 +130,7 @@ public class MetaDataTable : iMetaDataTable, IEnumerable<iMetaDataField>, IEnume
     }
 
     /// <summary>
-    /// .!bctor(string, List(IMetaDataField));
-    /// <para>Create a new metadatable with sourcing information - the tablename</para>
+    /// <para>Create a new metadata table with sourcing information - the tablename</para>
     /// </summary>
     /// <param name="Name"></param>
     /// <param name="fields"></param>
@@ -166,7 +161,6 @@ public class MetaDataTable : iMetaDataTable, IEnumerable<iMetaDataField>, IEnume
     }
 
     /// <summary>
-    /// .!prop [iMetaDataField];
     /// <para>Provide access to any field in the table definition by field reference.</para>
     /// <para>Throws a <see cref="FieldDoesNotExistException"/> if the field is not in the table definition.</para>
     /// </summary>
@@ -191,7 +185,6 @@ public class MetaDataTable : iMetaDataTable, IEnumerable<iMetaDataField>, IEnume
     }
 
     /// <summary>
-    /// .!prop [iMetaDataField];
     /// <para>Provide access to any field in the table definition by field name.</para>
     /// <para>Throws a <see cref="FieldDoesNotExistException"/> if the field is not in the table definition.</para>
     /// </summary>
@@ -224,7 +217,6 @@ public class MetaDataTable : iMetaDataTable, IEnumerable<iMetaDataField>, IEnume
     }
 
     /// <summary>
-    /// .!prop { returns iMetaDataField, locals { : returnval iMetaDataField = null } };
     /// <para>Provide access to any field in the table definition by field position</para>
     /// <para>Throws a <see cref="FieldDoesNotExistException"/> if the index is outside the range </para>
     ///  </summary>
@@ -440,7 +432,7 @@ public class MetaDataTable : iMetaDataTable, IEnumerable<iMetaDataField>, IEnume
     }
 
     /// <summary>
-    /// Indicatives whether the specified metadata field is present in this metadata table.
+    /// Indicates whether the specified metadata field is present in this metadata table.
     /// </summary>
     /// <param name="field">The metadata field to test for membership.</param>
     /// <returns>

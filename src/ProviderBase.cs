@@ -24,7 +24,6 @@ public abstract partial class ProviderBase
     public IProviderFeatures? Features { get; set; }
 
     /// <summary>
-    /// .!prop && .!tag settings;
     /// <para>provide settings for the current connection provider</para>
     /// </summary>
     public virtual ProviderSettings? Settings { get; set; }
@@ -32,7 +31,6 @@ public abstract partial class ProviderBase
     public Microsoft.Extensions.Logging.ILogger? Logger { get; set; }
     
     /// <summary>
-    /// .!method(string message);
     /// <para>Provide a rich logging feature for provider classes</para>
     /// </summary>
     public void Log(string message)
@@ -41,7 +39,6 @@ public abstract partial class ProviderBase
     }
 
     /// <summary>
-    /// .!prop ;
     /// When true, schema updates are disabled for this provider.
     /// </summary>
     public virtual bool DisableSchemaUpdates { get; set; }
@@ -49,7 +46,7 @@ public abstract partial class ProviderBase
     /// <summary>
     /// Debugging aid to log the command text and the values of its parameters.
     /// </summary>
-    /// <param name="command">IDBCommand int-terface containing a command io about to be issued.</param>
+    /// <param name="command">IDbCommand interface containing a command about to be issued.</param>
     public virtual void DebugCommand(System.Data.IDbCommand command)
     {
         if(this.Logger == null) return;
@@ -102,7 +99,6 @@ public abstract partial class ProviderBase
     }
 
     /// <summary>
-    /// .!field string _ParameterSymbol;
     /// Used by query command to jiggle the parameter string into the database so that
     /// the provider can easily substitute - MySql = ?, OLE = @, etc
     /// </summary>

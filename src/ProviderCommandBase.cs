@@ -5,7 +5,7 @@ using System;
 public abstract class ProviderCommandBase
 {
     /// <summary>
-    /// This is a placeholder to know if the passed value is a data source valuez
+    /// Tells whether the passed value comes from the data source
     /// </summary>
     /// <param name="value"></param>
     /// <returns></returns>

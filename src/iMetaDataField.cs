@@ -15,9 +15,7 @@ namespace QuaraNo.Orm
         /// </summary>
         string DefaultValue
         {
-            // Reads the default text.
             get;
-            // Sets the default text.
             set;
         }
     }

@@ -17,9 +17,7 @@ namespace QuaraNo.Orm
         /// </summary>
         iDBProvider Provider
         {
-            // Reads the provider.
             get;
-            // Sets the provider.
             set;
         }
 
@@ -32,7 +30,6 @@ namespace QuaraNo.Orm
         /// <returns>iMetaDataField</returns>
         iMetaDataField this[iMetaDataField Field]
         {
-            // Looks up the table's own instance of a field that matches the given one.
             get;
         }
 
@@ -41,7 +38,6 @@ namespace QuaraNo.Orm
         /// </summary>
         iMetaDataField this[iEntityField refField]
         {
-            // Reads the matching field.
             get;
         }
 
@@ -52,7 +48,6 @@ namespace QuaraNo.Orm
         /// <returns>Returns the matching field or null if not found</returns>
         iMetaDataField this[string Fieldname]
         {
-            // Reads the matching field, or null.
             get;
 
         }
@@ -64,7 +59,6 @@ namespace QuaraNo.Orm
         /// <returns>Requested field or null if the index is wrong</returns>
         iMetaDataField this[int Index]
         {
-            // Reads the field at the index, or null.
             get;
         }
 
@@ -98,7 +92,6 @@ namespace QuaraNo.Orm
         /// </summary>
         string Database
         {
-            // Reads the database name.
             get;
         }
 
@@ -107,7 +100,6 @@ namespace QuaraNo.Orm
         /// </summary>
         string Name
         {
-            // Reads the table name.
             get;
         }
 
@@ -122,7 +114,6 @@ namespace QuaraNo.Orm
         /// </summary>
         int Count
         {
-            // Reads the number of fields.
             get;
         }
 
@@ -131,7 +122,6 @@ namespace QuaraNo.Orm
         /// </summary>
         bool SystemTable
         {
-            // Reads whether the table is a system table.
             get;
         }
 
@@ -140,7 +130,6 @@ namespace QuaraNo.Orm
         /// </summary>
         MetaDataField PrimaryKey
         {
-            // Reads the primary key field.
             get;
         }
 

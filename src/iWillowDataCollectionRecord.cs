@@ -27,7 +27,7 @@ namespace QuaraNo.Orm
         object this[string fieldname] { get; }
 
         /// <summary>
-        /// Returns the MeStadataField by specifing the field by the
+        /// Returns the MetaDataField by specifing the field by the
         /// </summary>
         /// <param name="index"></param>
         /// <returns></returns>

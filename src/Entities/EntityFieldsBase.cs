@@ -14,7 +14,7 @@ namespace QuaraNo.Orm.Entities;
 public abstract class EntityFieldsBase<T> : EntityFieldsBaseBase<T>, iEntityFields {
 
    /// <summary>
-   /// Not thrown by the shown code; a missing table attribute raises a plain Exception instead.
+   /// Not thrown here; a missing table attribute raises a plain Exception instead.
    /// </summary>
    public class MissingEntityTableAttributeException : Exception {
       public MissingEntityTableAttributeException() {

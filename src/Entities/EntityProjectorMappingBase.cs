@@ -172,13 +172,13 @@ namespace QuaraNo.Orm.Entities
                 v = list.Count > 0 ? list[0] : null;
                 if (v == null)
                 {
-                    // 判斷是否為 List<T>
+                    // Is it a List<T>?
                     if (line.IsGenericType && line.GetGenericTypeDefinition() == typeof(List<>))
                     {
                         v = Activator.CreateInstance(line.GetGenericArguments()[0]);
                         list.Add(v);
                     }
-                    // 判斷是否為 List<T> 衍生類別
+                    // Is it derived from List<T>?
                     else if (line.BaseType.IsGenericType &&
                        line.BaseType.GetGenericTypeDefinition() == typeof(List<>))
                     {

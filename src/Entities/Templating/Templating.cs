@@ -117,7 +117,7 @@ namespace QuaraNo.Orm.Entities.Templating
                 case TypeCode.Int64:
                 case TypeCode.UInt64:
                     return ot.Name + (null_allowed ? "?" : string.Empty);
-                // Any unlisted type code, including Empty, Object, Double-free DBNull and others,
+                // Any unlisted type code, including Empty, Object, DBNull and others,
                 // throws NotImplementedException, so the caller has to normalize such types away
                 // first.
                 case TypeCode.Empty:
