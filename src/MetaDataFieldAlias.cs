@@ -12,7 +12,7 @@ namespace QuaraNo.Orm
     /// </summary>
     public class MetaDataFieldAlias : iMetaDataField, iMetaDataAliasField
     {
-        private iMetaDataField _resource;
+        private iMetaDataField _aliasedField;
         private iMetaDataTable _parent;
         private string _name = string.Empty;
 
@@ -25,25 +25,25 @@ namespace QuaraNo.Orm
         /// </summary>
         public MetaDataFieldAlias(iMetaDataField field)
         {
-            _resource = field;
+            _aliasedField = field;
         }
 
         public MetaDataFieldAlias(string name, iMetaDataField field)
         {
             _name = name == null ? String.Empty : name;
-            _resource = field;
+            _aliasedField = field;
             // Throws when field is null, because Parent is read from it right away.
             _parent = field.Parent;
         }
 
         public iMetaDataField Copy()
         {
-            return new MetaDataFieldAlias(_name, _resource);
+            return new MetaDataFieldAlias(_name, _aliasedField);
         }
 
         public iMetaDataField Copy(string NewName)
         {
-            return new MetaDataFieldAlias(NewName, _resource);
+            return new MetaDataFieldAlias(NewName, _aliasedField);
         }
 
         public bool IsDirty { get; }
@@ -54,26 +54,26 @@ namespace QuaraNo.Orm
         /// </summary>
         public string StrongName => _name;
 
-        public iMetaDataField AliasedField => _resource;
+        public iMetaDataField AliasedField => _aliasedField;
 
         public iMetaDataTable Parent { 
             get => _parent;
             set => _parent = value;
         }
-        public bool IsEnum => _resource.IsEnum;
-        public bool IsIComparable => _resource.IsIComparable;
-        public bool NotNull => _resource.NotNull;
+        public bool IsEnum => _aliasedField.IsEnum;
+        public bool IsIComparable => _aliasedField.IsIComparable;
+        public bool NotNull => _aliasedField.NotNull;
 
         public Type FieldType { 
-            get => _resource.FieldType;
+            get => _aliasedField.FieldType;
             set { } 
         }
 
-        public EnumContainer EnumContainer => _resource.EnumContainer;
-        public bool Automatically => _resource.Automatically;
-        public bool PrimaryKey => _resource.PrimaryKey;
+        public EnumContainer EnumContainer => _aliasedField.EnumContainer;
+        public bool Automatically => _aliasedField.Automatically;
+        public bool PrimaryKey => _aliasedField.PrimaryKey;
         public ulong Length { 
-            get => _resource.Length; 
+            get => _aliasedField.Length; 
             set { }
         }
 
@@ -85,7 +85,7 @@ namespace QuaraNo.Orm
             return false;
         }
 
-        public virtual Func<object> GetDefault => _resource.GetDefault;
+        public virtual Func<object> GetDefault => _aliasedField.GetDefault;
     }
 
     /// <summary>
@@ -94,7 +94,7 @@ namespace QuaraNo.Orm
     /// </summary>
     public class MetaDataFieldCollection : IEnumerable
     {
-        private ReferencedMetaDataCollection _resource;
+        private ReferencedMetaDataCollection _referencedTables;
         private List<iMetaDataField> _list = new List<iMetaDataField>();
 
         public MetaDataFieldCollection()
@@ -103,7 +103,7 @@ namespace QuaraNo.Orm
         
         public MetaDataFieldCollection(ReferencedMetaDataCollection resource)
         {
-            _resource = resource;
+            _referencedTables = resource;
         }
         
         /// <summary>
@@ -155,10 +155,10 @@ namespace QuaraNo.Orm
             {
                 // In fallback mode the count is the sum over all tables, so the same field name in
                 // two tables is counted twice.
-                if (_list.Count == 0 && _resource != null)
+                if (_list.Count == 0 && _referencedTables != null)
                 {
                     var c = 0;
-                    foreach (iMetaDataTable tm in _resource)
+                    foreach (iMetaDataTable tm in _referencedTables)
                         c += tm.Count;
                     return c;
                 }
@@ -173,10 +173,10 @@ namespace QuaraNo.Orm
             {
                 // Walks the tables in order with a running position, for example index 3 with
                 // tables of 2 and 4 fields returns the second field of the second table.
-                if (_list.Count == 0 && _resource != null)
+                if (_list.Count == 0 && _referencedTables != null)
                 {
                     var c = 0;
-                    foreach (iMetaDataTable tm in _resource)
+                    foreach (iMetaDataTable tm in _referencedTables)
                         foreach (iMetaDataField f in tm)
                             if (c++ == index)
                                 return f;
@@ -201,9 +201,9 @@ namespace QuaraNo.Orm
                 // wins, so the same name in several tables resolves to the first one.
                 fieldname = fieldname.ToLower();
 
-                if (_list.Count == 0 && _resource != null)
+                if (_list.Count == 0 && _referencedTables != null)
                 {
-                    foreach (iMetaDataTable tm in _resource)
+                    foreach (iMetaDataTable tm in _referencedTables)
                         foreach (iMetaDataField f in tm)
                             if (Compare(fieldname, f.Name) || Compare(fieldname, f.StrongName))
                                 return f;
@@ -227,9 +227,9 @@ namespace QuaraNo.Orm
         {
             get
             {
-                if (_list.Count == 0 && _resource != null)
+                if (_list.Count == 0 && _referencedTables != null)
                 {
-                    foreach (iMetaDataTable tm in _resource)
+                    foreach (iMetaDataTable tm in _referencedTables)
                         foreach (iMetaDataField f in tm)
                             if (ReferenceEquals(f, field))
                                 return f;

@@ -24,14 +24,14 @@ namespace QuaraNo.Orm
         {
             // Throws when Name is null. The order of the field names is ignored, for example
             // "ix:unique:True:a:b" for fields B and a.
-            var l = new List<string> { Name.ToLowerInvariant() };
-            l.Add(Type.AsString()?.ToLowerInvariant());
-            l.Add(Null.AsString());
+            var parts = new List<string> { Name.ToLowerInvariant() };
+            parts.Add(Type.AsString()?.ToLowerInvariant());
+            parts.Add(Null.AsString());
             // Nameless fields and duplicate names are dropped, so two indexes that differ only in
             // those get the same hash.
-            l.AddNotNull(List?.Where(f => !string.IsNullOrEmpty(f.Name))
+            parts.AddNotNull(List?.Where(f => !string.IsNullOrEmpty(f.Name))
                     .Select(f => f.Name.ToLowerInvariant()).OrderBy(m => m).Distinct().ToList());
-            return l.Combine(':');
+            return parts.Combine(':');
         }
         
         /// <summary>
@@ -51,9 +51,9 @@ namespace QuaraNo.Orm
             var res = false;
             if (_List != null)
             {
-                foreach (var iMetaDataField in _List)
+                foreach (var listField in _List)
                 {
-                    if (ReferenceEquals(iMetaDataField, field))
+                    if (ReferenceEquals(listField, field))
                     {
                         res = true;
                         break;

@@ -133,9 +133,9 @@ public abstract partial class ProviderBase
             if (commandTimeout == QueryCommandTimeout.Long)
             {
                 // When CommandTimeoutLong is null, the command keeps its existing timeout.
-                if (this.Settings.CommandTimeoutLong is int a)
+                if (this.Settings.CommandTimeoutLong is int timeout)
                 {
-                    command.CommandTimeout = a;
+                    command.CommandTimeout = timeout;
                 }
             }
         }

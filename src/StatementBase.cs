@@ -83,13 +83,13 @@ namespace QuaraNo.Orm
 				if (qi.ConditionType == ConditionType.In || qi.ConditionType == ConditionType.NotIn)
 				{
 					builder.Append("(");
-					Type objA = qi.Value.GetType();
+					Type valueType = qi.Value.GetType();
 					// Only List<T> is matched here. Other IList types fall through to the array
 					// check or the string split.
-					if (objA.IsConstructedGenericType && objA.GetGenericTypeDefinition() == typeof(List<>))
+					if (valueType.IsConstructedGenericType && valueType.GetGenericTypeDefinition() == typeof(List<>))
 					{
 						int i = 0;
-						foreach (object obj2 in (IList)qi.Value)
+						foreach (object item in (IList)qi.Value)
 						{
 							if (i++ > 0)
 							{
@@ -97,13 +97,13 @@ namespace QuaraNo.Orm
 							}
 							parametername = this._Provider.ParameterSymbol + "par" + this.NextParameterNumber.ToString();
 							builder.Append(parametername);
-							this.AddParameter(cm,parametername, metaDataField.FieldType, obj2);
+							this.AddParameter(cm,parametername, metaDataField.FieldType, item);
 						}
 					}
-					else if (objA.IsArray && objA != typeof(string))
+					else if (valueType.IsArray && valueType != typeof(string))
 					{
 						int j = 0;
-						foreach (object obj2 in (Array)qi.Value)
+						foreach (object item in (Array)qi.Value)
 						{
 							if (j++ > 0)
 							{
@@ -111,7 +111,7 @@ namespace QuaraNo.Orm
 							}
 							parametername = this._Provider.ParameterSymbol + "par" + this.NextParameterNumber.ToString();
 							builder.Append(parametername);
-							this.AddParameter(cm,parametername, metaDataField.FieldType, obj2);
+							this.AddParameter(cm,parametername, metaDataField.FieldType, item);
 						}
 					}
 					else
@@ -120,7 +120,7 @@ namespace QuaraNo.Orm
 						// The first segment reuses the name taken before the branch, and each
 						// later segment takes a new number. Each segment is converted to the field
 						// type through FieldValue.
-						foreach (string str2 in StringExtension.BreakIntoSegments(qi.Value.ToString(),','))
+						foreach (string segment in StringExtension.BreakIntoSegments(qi.Value.ToString(),','))
 						{
 							if (k++ > 0)
 							{
@@ -128,9 +128,9 @@ namespace QuaraNo.Orm
 								parametername = this._Provider.ParameterSymbol + "par" + this.NextParameterNumber.ToString();
 							}
 							builder.Append(parametername);
-							FieldValue value2 = new FieldValue(metaDataField);
-							value2.SetValueAsType(str2);
-							this.AddParameter(cm,parametername, metaDataField.FieldType, value2);
+							FieldValue fieldValue = new FieldValue(metaDataField);
+							fieldValue.SetValueAsType(segment);
+							this.AddParameter(cm,parametername, metaDataField.FieldType, fieldValue);
 						}
 					}
 					builder.Append(")");

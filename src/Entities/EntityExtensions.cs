@@ -10,8 +10,8 @@ public static class EntityExtensions
     public static T AsEntity<T>(this Dictionary<iMetaDataField,object?> values)
         where T: iEntity
     {
-        T tmp = Activator.CreateInstance<T>();
-        tmp.SetValues(values);
-        return tmp;
+        T entity = Activator.CreateInstance<T>();
+        entity.SetValues(values);
+        return entity;
     }
 }

@@ -23,14 +23,14 @@ namespace QuaraNo.Orm.Entities
         {
             lock (_lock)
             {
-                var _nc = new List<iMetaDataTable>(_collection);
+                var newCollection = new List<iMetaDataTable>(_collection);
                 // Names are matched case-insensitively, and a table with the same name replaces
                 // the earlier entry.
-                var match = _nc.FirstOrDefault(t => string.Equals(t.Name, imdt.Name, StringComparison.OrdinalIgnoreCase));
+                var match = newCollection.FirstOrDefault(t => string.Equals(t.Name, imdt.Name, StringComparison.OrdinalIgnoreCase));
                 if (match != null)
-                    _nc.Remove(match);
-                _nc.Add(imdt);
-                _collection = _nc;
+                    newCollection.Remove(match);
+                newCollection.Add(imdt);
+                _collection = newCollection;
             }
             return this;
         }
@@ -41,7 +41,7 @@ namespace QuaraNo.Orm.Entities
                 // On a miss, entity field types tagged with this table name have their static
                 // constructors run, which may add the table; null stays the result when nothing
                 // does.
-                var match = _collection.FirstOrDefault(T => string.Equals(TableName, T.Name, StringComparison.OrdinalIgnoreCase));
+                var match = _collection.FirstOrDefault(t => string.Equals(TableName, t.Name, StringComparison.OrdinalIgnoreCase));
                 if (match == null)
                 {
                     // try to find the type
@@ -54,7 +54,7 @@ namespace QuaraNo.Orm.Entities
                             // Calling TypeInitializer directly runs the static constructor body
                             // again even when it has already run.
                             type.GetTypeInfo().TypeInitializer.Invoke(null, null);
-                            match = _collection.FirstOrDefault(T => string.Equals(TableName, T.Name, StringComparison.OrdinalIgnoreCase));
+                            match = _collection.FirstOrDefault(t => string.Equals(TableName, t.Name, StringComparison.OrdinalIgnoreCase));
                         }
                     }
                 }

@@ -681,11 +681,11 @@ public class EntityProjector<T> : EntityProjectorMappingBase<T>, EntityProjectio
     {
         // Only properties whose normalized type is a value type are read from the row here;
         // reference-typed objects are then filled from their child mappings instead.
-        Type srt = relation.Property.PropertyType.NormalizeFieldType();
-        if (srt?.IsValueType == true)
+        Type propertyType = relation.Property.PropertyType.NormalizeFieldType();
+        if (propertyType?.IsValueType == true)
         {
-            object srtv = GetValueDataRow(root, current, relation.FieldReference, values, relation.Property.PropertyType);
-            if (srtv != null) return srtv;
+            object value = GetValueDataRow(root, current, relation.FieldReference, values, relation.Property.PropertyType);
+            if (value != null) return value;
         }
 
         return null;
@@ -735,25 +735,25 @@ public class EntityProjector<T> : EntityProjectorMappingBase<T>, EntityProjectio
                     break;
 
                 case EntityProjectorProperty.Value:
-                    object sv = GetValueDataRow(root, current, relation.FieldReference, values, relation.Property.PropertyType);
-                    if (sv == null) continue;
-                    relation.Property.SetValue(current, sv);
+                    object value = GetValueDataRow(root, current, relation.FieldReference, values, relation.Property.PropertyType);
+                    if (value == null) continue;
+                    relation.Property.SetValue(current, value);
                     count++;
 
                     break;
 
                 case EntityProjectorProperty.Object:
-                    if ((relation?.FieldReference as Func<T, Dictionary<iMetaDataField, object>, object>) is Func<T, Dictionary<iMetaDataField, object>, object> fc && fc != null)
+                    if ((relation?.FieldReference as Func<T, Dictionary<iMetaDataField, object>, object>) is Func<T, Dictionary<iMetaDataField, object>, object> function && function != null)
                     {
-                        relation.Property.SetValue(current, fc(root, values));
+                        relation.Property.SetValue(current, function(root, values));
                         count++;
                         break;
                     }
                     // get for property a unique value if property is a value type
 
-                    if (GetValueTypeValue(relation, root, current, values) is object gvtv && gvtv != null)
+                    if (GetValueTypeValue(relation, root, current, values) is object valueTypeValue && valueTypeValue != null)
                     {
-                        relation.Property.SetValue(current, gvtv);
+                        relation.Property.SetValue(current, valueTypeValue);
                         count++;
                         break;
                     }
@@ -781,9 +781,9 @@ public class EntityProjector<T> : EntityProjectorMappingBase<T>, EntityProjectio
                     break;
 
                 case EntityProjectorProperty.ValueList:
-                    Type vlet = GetListValueType(relation);
-                    object lv = GetValueDataRow(relation.FieldReference, values);
-                    if (lv == null) continue;
+                    Type valueType = GetListValueType(relation);
+                    object listValue = GetValueDataRow(relation.FieldReference, values);
+                    if (listValue == null) continue;
 
                     // An array cannot grow, so its items are merged in a list that replaces it.
                     bool isArray = relation.Property.PropertyType.IsArray;
@@ -798,7 +798,7 @@ public class EntityProjector<T> : EntityProjectorMappingBase<T>, EntityProjectio
 
                     // Values already in the list are not added again, so repeated joined rows do
                     // not duplicate list entries. Equality uses Equals on the converted value.
-                    if (AppendUnique(valueList as IEnumerable, ConvertValue.ConvertTo(vlet, lv)) == true)
+                    if (AppendUnique(valueList as IEnumerable, ConvertValue.ConvertTo(valueType, listValue)) == true)
                     {
                         if (lvc == true) relation.Property.SetValue(current, isArray ? ListAsArray(relation.Property.PropertyType, (IList)valueList) : valueList);
                         count++;
@@ -807,40 +807,40 @@ public class EntityProjector<T> : EntityProjectorMappingBase<T>, EntityProjectio
                     break;
 
                 case EntityProjectorProperty.ObjectList:
-                    Type leot = GetListValueType(relation);
+                    Type itemType = GetListValueType(relation);
                     bool isObjectArray = relation.Property.PropertyType.IsArray;
-                    object current2 = isObjectArray ? ArrayAsList(relation.Property.PropertyType, relation.Property.GetValue(current)) : relation.Property.GetValue(current);
+                    object objectList = isObjectArray ? ArrayAsList(relation.Property.PropertyType, relation.Property.GetValue(current)) : relation.Property.GetValue(current);
                     bool addToOutput = isObjectArray;
-                    if (current2 == null)
+                    if (objectList == null)
                     {
-                        current2 = Activator.CreateInstance(relation.Property.PropertyType);
+                        objectList = Activator.CreateInstance(relation.Property.PropertyType);
                         addToOutput = true;
                     }
-                    object oj = null;
+                    object item = null;
                     IEnumerable<PropertyRelation> uniqProperties = relation.Children?.Where(c => c.Unique == true);
                     if (uniqProperties != null && uniqProperties.Any() == true)
                     {
                         // Existing list items are searched by the child's unique Value properties,
                         // so several rows for the same child merge into one item. Without unique
                         // children, every row that yields data appends a new item.
-                        oj = GetUniqueObject((IEnumerable<object>)current2, uniqProperties, values);
+                        item = GetUniqueObject((IEnumerable<object>)objectList, uniqProperties, values);
                     }
                     // This check comes after the lookup on purpose; a list with no child mappings
                     // is skipped before any item is created.
                     if (relation.Children.IsEmpty() == true) continue;
                     bool lc = false;
-                    if (oj == null)
+                    if (item == null)
                     {
-                        oj = Activator.CreateInstance(leot);
+                        item = Activator.CreateInstance(itemType);
                         lc = true;
                     }
 
-                    if (MergeRecord(output, root, oj, depth + 1, relation.Children, values) == true)
+                    if (MergeRecord(output, root, item, depth + 1, relation.Children, values) == true)
                     {
-                        if (lc == true) Append(current2 as IEnumerable, oj);
+                        if (lc == true) Append(objectList as IEnumerable, item);
                         // A list created for this row is attached to the parent only when its
                         // first item was filled.
-                        if (addToOutput == true) relation.Property.SetValue(current, isObjectArray ? ListAsArray(relation.Property.PropertyType, (IList)current2) : current2);
+                        if (addToOutput == true) relation.Property.SetValue(current, isObjectArray ? ListAsArray(relation.Property.PropertyType, (IList)objectList) : objectList);
                         count++;
                     }
 

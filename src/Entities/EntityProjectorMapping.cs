@@ -56,12 +56,12 @@ namespace QuaraNo.Orm.Entities
         public virtual Dictionary<PropertyInfo, object> GetProjection<T>()
             where T: new()
         {
-            var properties = typeof(T);
+            var type = typeof(T);
             var dictionary = new Dictionary<PropertyInfo, object>();
 
             foreach(KeyValuePair<string, object> pair in _mapping)
             {
-                var property = properties.GetProperty(pair.Key);
+                var property = type.GetProperty(pair.Key);
 
                 if(property != null)
                 {

@@ -167,22 +167,22 @@ namespace QuaraNo.Orm.Entities
             // same element.
             if(v.GetType().HasInterface(typeof(IList)))
             {
-                var line = v.GetType();
+                var listType = v.GetType();
                 IList list = (IList)v;
                 v = list.Count > 0 ? list[0] : null;
                 if (v == null)
                 {
                     // Is it a List<T>?
-                    if (line.IsGenericType && line.GetGenericTypeDefinition() == typeof(List<>))
+                    if (listType.IsGenericType && listType.GetGenericTypeDefinition() == typeof(List<>))
                     {
-                        v = Activator.CreateInstance(line.GetGenericArguments()[0]);
+                        v = Activator.CreateInstance(listType.GetGenericArguments()[0]);
                         list.Add(v);
                     }
                     // Is it derived from List<T>?
-                    else if (line.BaseType.IsGenericType &&
-                       line.BaseType.GetGenericTypeDefinition() == typeof(List<>))
+                    else if (listType.BaseType.IsGenericType &&
+                       listType.BaseType.GetGenericTypeDefinition() == typeof(List<>))
                     {
-                        v = Activator.CreateInstance(line.BaseType.GetGenericArguments()[0]);
+                        v = Activator.CreateInstance(listType.BaseType.GetGenericArguments()[0]);
                         list.Add(v);
                     }
                     else
@@ -320,13 +320,13 @@ namespace QuaraNo.Orm.Entities
             {
                 foreach (var entityField in field as List<iEntityField>)
                 {
-                    var value = fieldMapping.MatchAlias(entityField);
-                    if (!string.IsNullOrEmpty(value))
+                    var columnName = fieldMapping.MatchAlias(entityField);
+                    if (!string.IsNullOrEmpty(columnName))
                     {
-                        var obj = dataReader[value];
-                        if(obj is not null && obj != DBNull.Value)
+                        var value = dataReader[columnName];
+                        if(value is not null && value != DBNull.Value)
                         {
-                            propertyInfo.SetValue(model, ConvertValue.ConvertTo(propertyInfo.PropertyType, obj), null);
+                            propertyInfo.SetValue(model, ConvertValue.ConvertTo(propertyInfo.PropertyType, value), null);
                             return;
                         }
                     }
@@ -336,13 +336,13 @@ namespace QuaraNo.Orm.Entities
             {
                 foreach (var metaField in field as List<iMetaDataField>)
                 {
-                    var value = fieldMapping.MatchAlias(metaField);
-                    if(!string.IsNullOrEmpty(value))
+                    var columnName = fieldMapping.MatchAlias(metaField);
+                    if(!string.IsNullOrEmpty(columnName))
                     {
-                        var obj = dataReader[value];
-                        if(obj is not null && obj != DBNull.Value)
+                        var value = dataReader[columnName];
+                        if(value is not null && value != DBNull.Value)
                         {
-                            propertyInfo.SetValue(model, ConvertValue.ConvertTo(propertyInfo.PropertyType, obj), null);
+                            propertyInfo.SetValue(model, ConvertValue.ConvertTo(propertyInfo.PropertyType, value), null);
                             return;
                         }
                     }
@@ -350,28 +350,28 @@ namespace QuaraNo.Orm.Entities
             }
             else if (field is iEntityField)
             {
-                var value = fieldMapping.MatchAlias(field as iEntityField);
-                if(!string.IsNullOrEmpty(value))
+                var columnName = fieldMapping.MatchAlias(field as iEntityField);
+                if(!string.IsNullOrEmpty(columnName))
                 {
-                    propertyInfo.SetValue(model, ConvertValue.ConvertTo(propertyInfo.PropertyType, dataReader[value]), null);
+                    propertyInfo.SetValue(model, ConvertValue.ConvertTo(propertyInfo.PropertyType, dataReader[columnName]), null);
                     return;
                 }
             }
             else if (field is iMetaDataField)
             {
-                var value = fieldMapping.MatchAlias(field as iMetaDataField);
-                if(!string.IsNullOrEmpty(value))
+                var columnName = fieldMapping.MatchAlias(field as iMetaDataField);
+                if(!string.IsNullOrEmpty(columnName))
                 {
-                    propertyInfo.SetValue(model, ConvertValue.ConvertTo(propertyInfo.PropertyType, dataReader[value]), null);
+                    propertyInfo.SetValue(model, ConvertValue.ConvertTo(propertyInfo.PropertyType, dataReader[columnName]), null);
                     return;
                 }
             }
             else if (field is string)
             {
-                var value = fieldMapping.MatchAlias(field as string);
-                if(!string.IsNullOrEmpty(value))
+                var columnName = fieldMapping.MatchAlias(field as string);
+                if(!string.IsNullOrEmpty(columnName))
                 {
-                    propertyInfo.SetValue(model, ConvertValue.ConvertTo(propertyInfo.PropertyType, dataReader[value]), null);
+                    propertyInfo.SetValue(model, ConvertValue.ConvertTo(propertyInfo.PropertyType, dataReader[columnName]), null);
                     return;
                 }
             }

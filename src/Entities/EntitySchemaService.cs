@@ -284,19 +284,19 @@ public class EntitySchemaService
             if (found != null)
                 throw new Exception($"Tablename {table.Name} is already used by object {found.Name}");
 
-            foreach (MetaDataField tmp in table.Cast<MetaDataField>())
+            foreach (MetaDataField field in table.Cast<MetaDataField>())
             {
-                Type type = tmp.FieldType.NormalizeFieldType();
+                Type type = field.FieldType.NormalizeFieldType();
                 // Automatically generated Guid and DateTime fields get defaults here, before the
                 // database is touched, so new rows receive a fresh Guid or the local time.
-                if (tmp.Automatically)
+                if (field.Automatically)
                 {
 #pragma warning disable S2259 // Null pointers should not be dereferenced
                     if (type == typeof(Guid))
 #pragma warning restore S2259 // Null pointers should not be dereferenced
-                        tmp.GetDefault = () => Guid.NewGuid();
+                        field.GetDefault = () => Guid.NewGuid();
                     else if (type == typeof(DateTime))
-                        tmp.GetDefault = () => DateTime.Now;
+                        field.GetDefault = () => DateTime.Now;
                 }
             }
             if(!DisableAutoSchemaUpdates)
@@ -352,8 +352,8 @@ public class EntitySchemaService
         // The table is registered with the provider whether it was created or updated.
         dbProvider.MetaDataCollection.Add(sourceTable);
 
-        double mssr = (DateTime.Now - timingTime).TotalMilliseconds;
-        dbProvider.Log($"Validate schema {sourceTable.Name} took {mssr}ms");
+        double elapsedMilliseconds = (DateTime.Now - timingTime).TotalMilliseconds;
+        dbProvider.Log($"Validate schema {sourceTable.Name} took {elapsedMilliseconds}ms");
 
 
         timingTime = DateTime.Now;
@@ -361,14 +361,14 @@ public class EntitySchemaService
         iDBProviderIndexes? iprovider = dbProvider.IndexProvider;
         if(iprovider != null)
         {
-            List<iMetaDataIndex> lst = iprovider.GetIndexes(connection, sourceTable).ToList();
+            List<iMetaDataIndex> existingIndexes = iprovider.GetIndexes(connection, sourceTable).ToList();
 
-            if(((MetaDataTable)sourceTable).SyncIndexes(dbProvider, connection, lst))
+            if(((MetaDataTable)sourceTable).SyncIndexes(dbProvider, connection, existingIndexes))
                 mods++;
         }
             
-        mssr = (DateTime.Now - timingTime).TotalMilliseconds;
-        dbProvider.Log($"Validate indexes {sourceTable.Name} took {mssr}ms. Updated={mods > 0}");
+        elapsedMilliseconds = (DateTime.Now - timingTime).TotalMilliseconds;
+        dbProvider.Log($"Validate indexes {sourceTable.Name} took {elapsedMilliseconds}ms. Updated={mods > 0}");
         return mods > 0;
     }
 

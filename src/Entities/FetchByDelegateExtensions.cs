@@ -11,7 +11,7 @@ public static class FetchByDelegateExtensions
     public static T GetOrCreateModel<I,T>(this Dictionary<I,T> itemList, iMetaDataField primaryKey, Dictionary<iMetaDataField,object?> values, EntityProjectorMapper mapping)
     {
         I primaryKeyValue = values.ByField<I>(primaryKey);
-        T? model = itemList.Where(K=>EqualityComparer<I>.Default.Equals( K.Key, primaryKeyValue )).Select(K=>K.Value).FirstOrDefault();
+        T? model = itemList.Where(item=>EqualityComparer<I>.Default.Equals( item.Key, primaryKeyValue )).Select(item=>item.Value).FirstOrDefault();
         if(model == null)
         {
             model = (T)mapping.FromDictionary(values);
@@ -27,7 +27,7 @@ public static class FetchByDelegateExtensions
     public static T GetOrCreateModel<I,T>(this Dictionary<I,T> itemList, iMetaDataField primaryKey, Dictionary<iMetaDataField,object?> values, EntityProjectorMapper mapping, Func<T,Dictionary<iMetaDataField,object?>,T> onAddNew)
     {
         I primaryKeyValue = values.ByField<I>(primaryKey);
-        T? model = itemList.Where(K=>EqualityComparer<I>.Default.Equals( K.Key, primaryKeyValue )).Select(K=>K.Value).FirstOrDefault();
+        T? model = itemList.Where(item=>EqualityComparer<I>.Default.Equals( item.Key, primaryKeyValue )).Select(item=>item.Value).FirstOrDefault();
         if(model == null)
         {
             

@@ -208,8 +208,8 @@ public static class IEntityExtensions
         where E: iEntity, new()
     {
         Dictionary<iMetaDataField,object?> ret = new Dictionary<iMetaDataField, object?>();
-        foreach(FieldValue fveal in entity.GetFieldValueCollection())
-            ret.Add(fveal.MetaData, fveal.Value);
+        foreach(FieldValue fieldValue in entity.GetFieldValueCollection())
+            ret.Add(fieldValue.MetaData, fieldValue.Value);
         return ret;
     }
 
@@ -228,9 +228,9 @@ public static class IEntityExtensions
             values.Remove(pkField);
         
         
-        TE tmp = new TE();
-        tmp.SetValues(values);
-        return tmp;
+        TE copy = new TE();
+        copy.SetValues(values);
+        return copy;
     }
     #endregion AsNew
 }

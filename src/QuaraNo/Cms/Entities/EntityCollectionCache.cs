@@ -101,9 +101,9 @@ namespace QuaraNo.Cms.Entities
 		/// </summary>
 		protected virtual bool ValidateMetadataLastModified(EntityHelper entityHelper)
 		{
-			var entityLasUpdate = (entityHelper.TableLastModified(_entity)??DateTime.MinValue).Ticks;
-			return  Interlocked.Exchange(ref _entityLastUpdate, entityLasUpdate) !=
-				entityLasUpdate;
+			var entityLastUpdate = (entityHelper.TableLastModified(_entity)??DateTime.MinValue).Ticks;
+			return  Interlocked.Exchange(ref _entityLastUpdate, entityLastUpdate) !=
+				entityLastUpdate;
 		}
 
 		/// <summary>
