@@ -57,7 +57,7 @@ namespace QuaraNo.Orm
 		{
 			var conds = new ConditionCollection();
 
-			conds.Add((ICondition)condition1);
+			conds.Add(condition1);
 			conds.Add(condition2);
 
 			return conds;
@@ -71,7 +71,7 @@ namespace QuaraNo.Orm
 		{
 			var conds = new ConditionCollection();
 
-			conds.Add((ICondition)condition1);
+			conds.Add(condition1);
 			if (obj is ICondition a)
 				conds.Add(a);
 
@@ -85,7 +85,7 @@ namespace QuaraNo.Orm
 		{
 			var conds = new ConditionCollection();
 
-			conds.Add((ICondition)condition1);
+			conds.Add(condition1);
 			conds.AddWithOr(condition2);
 
 			return conds;
@@ -95,7 +95,7 @@ namespace QuaraNo.Orm
 		{
 			var conds = new ConditionCollection();
 
-			conds.Add((ICondition)condition1);
+			conds.Add(condition1);
 			if (obj is ICondition a)
 			{
 				conds.AddWithOr(a);

@@ -106,7 +106,7 @@ namespace QuaraNo.Orm
 		{
 			if (c != null)
 			{
-				_collection.Add((ICondition)c);
+				_collection.Add(c);
 			}
 			return this;
 		}
@@ -124,7 +124,7 @@ namespace QuaraNo.Orm
 			}
 
 			c.Where = typeCondition;
-			_collection.Add((ICondition)c);
+			_collection.Add(c);
 
 			return this;
 		}

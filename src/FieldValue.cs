@@ -147,7 +147,7 @@ namespace QuaraNo.Orm
 
                 public virtual T As<T>()
                 {
-                    return (T)ConvertValue.To<T>(Value);
+                    return ConvertValue.To<T>(Value);
                 }
                 public virtual void ResetDirty()
                 {

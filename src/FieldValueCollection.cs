@@ -321,10 +321,10 @@ namespace QuaraNo.Orm
 			}
 		}
 
-        #region IEnumarable<..> members..
+        #region IEnumerable<..> members..
         public virtual IEnumerator<FieldValue> GetEnumerator()
         {
-            return ((IEnumerable<FieldValue>)_Values).GetEnumerator();
+            return _Values.GetEnumerator();
         }
         #endregion
     }

@@ -16,7 +16,7 @@ namespace QuaraNo.Orm
 		{
 			get
 			{
-				return (FieldValueCollection) List[index];;
+				return (FieldValueCollection) List[index];
 			}
 		}
 

@@ -208,7 +208,7 @@ public class MetaDataTable : iMetaDataTable, IEnumerable<iMetaDataField>, IEnume
                 // The name lookup ignores case, so "Id" and "ID" resolve to the same field.
                 if(string.Equals(mdf.Name, fieldname, StringComparison.OrdinalIgnoreCase))
                 {
-                    return (iMetaDataField) mdf;
+                    return mdf;
                 }
             }
 

@@ -248,7 +248,6 @@ public abstract partial class ProviderBase
                 {
                     fv.Value = field.GetDefault();
                     (fields ?? (fields = new List<FieldValue>())).Add(fv);
-                    var n = fv.IsDirty;
                 }
             }
         }

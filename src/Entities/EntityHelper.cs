@@ -305,7 +305,6 @@ public class EntityHelper : IDisposable, PoolContainerObject<EntityHelper>
 
     public virtual int? Sum<T>(iEntityField entityField, ICondition condition) where T : iEntity, new()
     {
-        var entity = new T();
         // The table comes from the field's parent, not from T; an empty result gives null, since
         // SUM over no rows is NULL.
         var query = new Query().SetTable(entityField.Field.Parent).AddCondition(condition);

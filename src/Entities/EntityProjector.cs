@@ -456,10 +456,9 @@ public class EntityProjector<T> : EntityProjectorMappingBase<T>, EntityProjectio
                 FillFromModel(enumType, childParentProperties);
             }
             else
-            if (property.GetCustomAttributes(false).OfType<EntityFieldAttribute>().FirstOrDefault() is EntityFieldAttribute efa &&
-                    efa != null)
+            if (property.GetCustomAttributes(false).OfType<EntityFieldAttribute>().FirstOrDefault() is EntityFieldAttribute efa)
             {
-                FillFromModel(parentProperties, property, (iEntityField)efa.Field, unique);
+                FillFromModel(parentProperties, property, efa.Field, unique);
             }
             else
             if (property.EntityFieldReferences() is List<EntityFieldReferenceAttribute> efra && efra.IsEmpty() == false)
@@ -743,7 +742,7 @@ public class EntityProjector<T> : EntityProjectorMappingBase<T>, EntityProjectio
                     break;
 
                 case EntityProjectorProperty.Object:
-                    if ((relation?.FieldReference as Func<T, Dictionary<iMetaDataField, object>, object>) is Func<T, Dictionary<iMetaDataField, object>, object> function && function != null)
+                    if (relation.FieldReference is Func<T, Dictionary<iMetaDataField, object>, object> function)
                     {
                         relation.Property.SetValue(current, function(root, values));
                         count++;
@@ -751,7 +750,7 @@ public class EntityProjector<T> : EntityProjectorMappingBase<T>, EntityProjectio
                     }
                     // get for property a unique value if property is a value type
 
-                    if (GetValueTypeValue(relation, root, current, values) is object valueTypeValue && valueTypeValue != null)
+                    if (GetValueTypeValue(relation, root, current, values) is object valueTypeValue)
                     {
                         relation.Property.SetValue(current, valueTypeValue);
                         count++;
@@ -933,7 +932,6 @@ public class EntityProjector<T> : EntityProjectorMappingBase<T>, EntityProjectio
 
     public virtual void Append(IEnumerable<T> source, object value)
     {
-        Type t = source.GetType();
         if (source is IList list)
         {
             list.Add(value);

@@ -83,7 +83,7 @@ namespace QuaraNo.Orm.Entities
             {
                 foreach (var field in fieldInfo as List<iMetaDataField>)
                 {
-                    list.Add(field as iMetaDataField);
+                    list.Add(field);
                 }
             }
             else if (fieldInfo is iEntityField)
@@ -468,7 +468,7 @@ namespace QuaraNo.Orm.Entities
                     throw new Exception("Attribute not found");
                 }
 
-                AddProperty(properties, (object)attrs.EntityFields());
+                AddProperty(properties, attrs.EntityFields());
             }
         }
 

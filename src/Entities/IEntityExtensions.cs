@@ -37,7 +37,7 @@ public static class IEntityExtensions
     {
         // Normalization keys on T, so a string is trimmed to the field length.
         object? normalizedValue = NormalizeValue(entityField, value);
-        return !(!entity.SetValue(entityField.Field, normalizedValue) );
+        return entity.SetValue(entityField.Field, normalizedValue);
     }
 
     /// <summary>
@@ -108,7 +108,7 @@ public static class IEntityExtensions
         {
             // Tab is a control character, so it is skipped below; this flag is what still turns it
             // into a separating space.
-            if(chr == 9)
+            if(chr == '\t')
                 whiteSpace = true;
 
             if(char.IsControl(chr))

@@ -24,7 +24,7 @@ namespace QuaraNo.Orm.Entities.Templating
         {
             // Non letters and digits are stripped before camel casing, and any space left is
             // removed, so the result can be used as a C# identifier.
-            return name.LettersDigitsOnly().CamelCase().Replace(" ",""); ;
+            return name.LettersDigitsOnly().CamelCase().Replace(" ","");
         }
 
         /// <summary>
